@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using SelmeTix.Algorithm;
+using UnityEngine;
+
+namespace ImmortalSword.Battle.Enemy.Reorder
+{
+    /// <summary>
+    /// Takes every size-1 unit off the board and puts them back in random empty cells of a 9-line
+    /// board.
+    /// </summary>
+    public class RandomMove : IReorderRule
+    {
+        /// <summary>
+        /// Used as the starting count of empty cells for the placement odds.
+        /// </summary>
+        private const int EmptySlots = 5 * 9;
+        private const int MaxLines = 9;
+        
+        private readonly List<Unit> _unitList;
+        private UnitBoard _board;
+
+        public RandomMove()
+        {
+            _unitList = new List<Unit>();
+        }
+
+        public void Reorder(UnitBoard board)
+        {
+            _board = board;
+            CollectUnits();
+            RandomPuts();
+            _unitList.Clear();
+        }
+
+        private void CollectUnits()
+        {
+            foreach (Unit unit in _board.AllUnits())
+            {
+                // Larger units keep their places.
+                if (unit.Size != 1)
+                    continue;
+                _board.Remove(unit);
+                _unitList.Add(unit);
+            }
+        }
+
+        private void RandomPuts()
+        {
+            int count = _unitList.Count;
+            if (count <= 0)
+                return;
+            
+            int emptySlots = EmptySlots;
+            var enumerator = _unitList.RandomEnumerator(count);
+            Unit unit = null;
+            if (enumerator.MoveNext())
+                unit = enumerator.Current;
+            for (int ln = 0; ln < MaxLines; ln++)
+            {
+                int max = _board.MaxColumn(ln);
+                for (int col = 0; col < max; col++)
+                {
+                    if (!_board.IsCellEmpty(ln, col))
+                        continue;
+                    // Each empty cell takes the next unit with chance remaining units / remaining
+                    // slots: 3 units over 45 slots gives 1 in 15.
+                    if (Random.value < (float)count / emptySlots)
+                    {
+                        _board.Add(unit, ln, col);
+                        count--;
+                        // Placement stops as soon as every unit is down.
+                        if (enumerator.MoveNext()) unit = enumerator.Current;
+                        else return;
+                    }
+                    emptySlots--;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using ImmortalSword.Media;
+using SelmeTix.Unity;
+using System;
+
+namespace ImmortalSword
+{
+    /// <summary>
+    /// 具有通用功能的单例，总管所有子系统
+    /// </summary>
+    public class Game : StaticBehaviour<Game>
+    {
+        private AudioPlayer _audio;
+        private EffectPlayer _effect;
+        /// <summary>
+        /// Valid only after Awake has run on the singleton instance.
+        /// </summary>
+        public static AudioPlayer AudioPlayer { get { return Inst._audio; } }
+        public static EffectPlayer EffectPlayer { get { return Inst._effect; } }
+
+        private void Awake()
+        {
+            _audio = new AudioPlayer();
+            _effect = new EffectPlayer();
+
+            // Runs on every scene load, single or additive; mode is ignored and both caches are
+            // dropped either way.
+            SceneManager.sceneLoaded += OnSceneLoaded;
+        }
+
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            _audio.ClearCache();
+            _effect.ClearCache();
+        }
+
+        private void OnApplicationPause(bool focus)
+        {
+            var lua = MonoSingleton<XLuaManager>.Instance.GetLuaEnv();
+            // Unity passes true when the app is being paused and false when it resumes. The
+            // null-conditional skips the calls while no Lua env exists.
+            if (focus)
+            {
+               lua?.DoString("ClientData:GetInstance():RecordGameLength()");
+            }
+            else
+            {
+                    lua?.DoString("WindEvent:Broadcast(Enum.WindEvent.UpdateLlandudnoCircle)");
+                    lua?.DoString("ClientData:GetInstance():SetGameTime()");
+            }
+        }
+    }
+}

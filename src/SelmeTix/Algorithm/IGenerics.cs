@@ -1,0 +1,16 @@
+using System;
+
+namespace SelmeTix.Algorithm {
+    /// <summary>
+    /// Variance lets a delegate that takes base keys or returns derived values fit.
+    /// </summary>
+    public delegate TV FetchData<in TK, out TV>(TK id);
+
+    internal interface IGenericPool<T> {
+        event Action<T> OnInstantiate;
+
+        T Get();
+
+        void Recycle(T inst);
+    }
+}
