@@ -5,12 +5,4 @@ namespace SelmeTix.Algorithm {
     /// Variance lets a delegate that takes base keys or returns derived values fit.
     /// </summary>
     public delegate TV FetchData<in TK, out TV>(TK id);
-
-    internal interface IGenericPool<T> {
-        event Action<T> OnInstantiate;
-
-        T Get();
-
-        void Recycle(T inst);
-    }
 }

@@ -205,9 +205,10 @@ namespace SelmeTix.Media
             // The monitor is emptied so no later timeout recycles into the dropped caches.
             _monitor.Clear();
 
-            while (_trans.childCount > 0)
+            // Destroy is deferred to the end of the frame, so the children are walked by index.
+            for (var i = _trans.childCount - 1; i >= 0; i--)
             {
-                Destroy(_trans.GetChild(0).gameObject);
+                Destroy(_trans.GetChild(i).gameObject);
             }
         }
 

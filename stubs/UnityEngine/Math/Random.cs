@@ -1,0 +1,59 @@
+// Stand-in for the Unity engine's Random (this machine has no Unity): the members the project calls, with Unity's semantics.
+using System;
+
+namespace UnityEngine
+{
+    public static class Random
+    {
+        // Fixed default seed so that runs repeat.
+        private static System.Random s_Rng = new System.Random(12345);
+
+        public static void InitState(int seed) { s_Rng = new System.Random(seed); }
+
+        // Uniform in [0, 1], both ends inclusive.
+        public static float value => (float)(s_Rng.Next(0, 16777217) / 16777216.0);
+
+        public static float Range(float minInclusive, float maxInclusive)
+            => minInclusive + (maxInclusive - minInclusive) * value;
+
+        public static int Range(int minInclusive, int maxExclusive)
+        {
+            if (minInclusive < maxExclusive) return s_Rng.Next(minInclusive, maxExclusive);
+            if (minInclusive > maxExclusive) return (int)(minInclusive - s_Rng.NextInt64(0, (long)minInclusive - maxExclusive));
+            return minInclusive;
+        }
+
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                float angle = value * 2f * Mathf.PI;
+                float r = MathF.Sqrt(value);
+                return new Vector2(r * MathF.Cos(angle), r * MathF.Sin(angle));
+            }
+        }
+
+        public static Vector3 onUnitSphere
+        {
+            get
+            {
+                float z = Range(-1f, 1f);
+                float angle = value * 2f * Mathf.PI;
+                float r = MathF.Sqrt(MathF.Max(0f, 1f - z * z));
+                return new Vector3(r * MathF.Cos(angle), r * MathF.Sin(angle), z);
+            }
+        }
+
+        public static Vector3 insideUnitSphere => onUnitSphere * MathF.Cbrt(value);
+
+        public static Quaternion rotation
+        {
+            get
+            {
+                float u1 = value, u2 = value * 2f * Mathf.PI, u3 = value * 2f * Mathf.PI;
+                float a = MathF.Sqrt(1f - u1), b = MathF.Sqrt(u1);
+                return new Quaternion(a * MathF.Sin(u2), a * MathF.Cos(u2), b * MathF.Sin(u3), b * MathF.Cos(u3)).normalized;
+            }
+        }
+    }
+}
