@@ -37,7 +37,7 @@ namespace UnityEngine
             m_Transform = new Transform();
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
-            if (!isAsset) EngineLoop.Register(this);
+            EngineLoop.Register(this);
         }
 
         public Transform transform => m_Transform;

@@ -44,7 +44,7 @@ namespace ImmortalSword.Common
         public string EncryptBase16(string content)
         {
             var count = Encoding.UTF8.GetByteCount(content);
-            Encoding.UTF8.GetBytes(content, 0, count, _buffer, 0);
+            Encoding.UTF8.GetBytes(content, 0, content.Length, _buffer, 0);
             var bytes = _md5.ComputeHash(_buffer, 0, count);
             return ToBase16(bytes);
         }
