@@ -52,3 +52,14 @@ namespace UnityEngine
         public Color color = Color.white;
     }
 }
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode
+    {
+        Off,
+        On,
+        TwoSided,
+        ShadowsOnly,
+    }
+}

@@ -1,5 +1,4 @@
 using ImmortalSword.XLua.Data;
-using ImmortalSword.XLua.Helper;
 
 using UnityEngine;
 

@@ -1,0 +1,13 @@
+// Stand-in for the Unity engine's Application (this machine has no Unity): the data folder is the
+// program's own folder, and an opened URL is only reported on the console.
+using System;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
+
+        public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
+    }
+}
