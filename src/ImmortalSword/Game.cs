@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using ImmortalSword.Battle.Config;
 using ImmortalSword.Media;
 using SelmeTix.Unity;
 using System;
@@ -13,16 +14,30 @@ namespace ImmortalSword
     {
         private AudioPlayer _audio;
         private EffectPlayer _effect;
+        private GraphicsConfig _graphics;
         /// <summary>
         /// Valid only after Awake has run on the singleton instance.
         /// </summary>
         public static AudioPlayer AudioPlayer { get { return Inst._audio; } }
         public static EffectPlayer EffectPlayer { get { return Inst._effect; } }
+        public static GraphicsConfig GraphicsConfig { get { return Inst._graphics; } }
+
+        public static string AppVersion { get { return ClientSetting.Instance.GetStringValue("APP_VERSION"); } }
+        public static string ResVersion { get { return ClientSetting.Instance.GetStringValue("RES_VERSION"); } }
+
+        /// <summary>
+        /// Brings the singleton up (its Awake builds the players) and keeps it across scene loads.
+        /// </summary>
+        public static void Initial()
+        {
+            DontDestroyOnLoad(Inst.gameObject);
+        }
 
         private void Awake()
         {
             _audio = new AudioPlayer();
             _effect = new EffectPlayer();
+            _graphics = new GraphicsConfig();
 
             // Runs on every scene load, single or additive; mode is ignored and both caches are
             // dropped either way.

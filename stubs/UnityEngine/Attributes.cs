@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's attributes (this machine has no Unity). SerializeField marks the
-// fields Instantiate copies; RequireComponent adds the named components with the one that asks for them.
+// fields Instantiate copies; RequireComponent adds the named components with the one that asks for them;
+// FormerlySerializedAs only names a field's old name in saved data.
 using System;
 
 namespace UnityEngine
@@ -26,5 +27,19 @@ namespace UnityEngine
             m_Type0 = requiredComponent;
             m_Type1 = requiredComponent2;
         }
+    }
+}
+
+namespace UnityEngine.Serialization
+{
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public sealed class FormerlySerializedAsAttribute : Attribute
+    {
+        public FormerlySerializedAsAttribute(string oldName)
+        {
+            this.oldName = oldName;
+        }
+
+        public string oldName { get; }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's audio (this machine has no Unity, and plays no sound): an AudioSource
-// keeps its clip, volume and play state; a sound lasts its clip's length in real time.
+// keeps its clip, volume and play state; a sound lasts its clip's length in real time. The AudioListener
+// (the scene's ears) hears nothing.
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -100,5 +101,9 @@ namespace UnityEngine
             m_Paused = false;
             m_PlayStart = Time.realtimeSinceStartup;
         }
+    }
+
+    public sealed class AudioListener : Behaviour
+    {
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's coroutines and yield instructions (this machine has no Unity). A
 // coroutine runs to its first yield when started and is resumed by EngineLoop after Update: null waits a
 // frame, WaitForSeconds scaled time, a nested IEnumerator (CustomYieldInstruction too) runs in place,
-// and a Coroutine waits until that one ends.
+// a Coroutine waits until that one ends and an AsyncOperation until it is done.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -90,6 +90,8 @@ namespace UnityEngine
                     return Time.time >= m_WaitUntil;
                 case Coroutine other:
                     return other.m_Done;
+                case AsyncOperation operation:
+                    return operation.isDone;
                 default:
                     return true;
             }

@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine's player loop (this machine has no Unity). EngineLoop is the stand-in's
 // own entry, not a Unity type: the host (or a test) drives the game with Frame/Run, makes prefab assets
-// with NewAsset and clears the scene with Reset. It sends the lifecycle messages as Unity does: Awake and
-// OnEnable when a component becomes live, Start before its first Update, FixedUpdate (with the physics
-// step), Update, coroutines, LateUpdate, and OnDisable/OnDestroy for the deferred destroys at frame end.
+// with NewAsset, loads a scene with LoadScene and clears everything with Reset (touches come through
+// InputStandIn). It sends the lifecycle messages as Unity does: Awake and OnEnable when a component
+// becomes live, Start before its first Update, FixedUpdate (with the physics step), Update, coroutines,
+// LateUpdate, and OnDisable/OnDestroy for the deferred destroys at frame end.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,6 +30,7 @@ namespace UnityEngine
         public static void Frame(float deltaTime = 1f / 60f)
         {
             Time.Advance(deltaTime);
+            Input.BeginFrame();
 
             for (var i = s_DelayedDestroy.Count - 1; i >= 0; i--)
             {
@@ -94,6 +96,19 @@ namespace UnityEngine
             s_DelayedDestroy.Clear();
             s_FixedAccumulator = 0f;
             Time.timeScale = 1f;
+            Input.Reset();
+        }
+
+        /// <summary>
+        /// Loads a scene as Unity does: the objects of the old scene that DontDestroyOnLoad did not keep are
+        /// destroyed, build makes the new scene's objects (they wake as they are made), then
+        /// SceneManager.sceneLoaded is raised.
+        /// </summary>
+        public static void LoadScene(string name, Action build)
+        {
+            UnloadScene();
+            build();
+            SceneManagement.SceneManager.RaiseSceneLoaded(name);
         }
 
         /// <summary>Destroys the scene objects that DontDestroyOnLoad did not keep, as a scene load does.</summary>
@@ -225,6 +240,8 @@ namespace UnityEngine
             switch (obj)
             {
                 case GameObject go:
+                    // The transforms are taken first: destroyed components are no longer found.
+                    var transforms = go.GetComponentsInChildren<Transform>(true);
                     var all = go.GetComponentsInChildren<Component>(true);
                     foreach (var c in all)
                     {
@@ -240,7 +257,7 @@ namespace UnityEngine
                         DestroyComponent(c);
                     }
 
-                    foreach (var t in go.GetComponentsInChildren<Transform>(true))
+                    foreach (var t in transforms)
                     {
                         t.m_GameObject.m_Destroyed = true;
                         s_Objects.Remove(t.m_GameObject);

@@ -47,6 +47,7 @@ namespace ImmortalSword.Battle
         public static MonsterLegion MonsterLegion { get; private set; }
         public static Immortal Immortal { get; private set; }
         public static Transform EffectLayer { get; private set; }
+        public static CameraShake CameraShake { get; private set; }
         public static FightingRule FightingRule { get; private set; }
 
         /// <summary>
@@ -57,6 +58,7 @@ namespace ImmortalSword.Battle
         public static void Initial()
         {
             _camera = Camera.main;
+            CameraShake = _camera.GetComponent<CameraShake>();
             Args = UnityEngine.Object.FindObjectOfType<BattleArgs>();
             _factoryCluster = UnityEngine.Object.FindObjectOfType<FactoryCluster>();
             Controller = UnityEngine.Object.FindObjectOfType<Controller>();
@@ -104,7 +106,7 @@ namespace ImmortalSword.Battle
             MonsterLegion.OnGameInit();
             Immortal.OnGameInit();
             if (_unityProxy.onInit != null)
-                _unityProxy.onInit();
+                _unityProxy.onInit.Invoke();
             if (_luaProxy != null) 
                 _luaProxy.OnGameInit();
         }
@@ -334,7 +336,7 @@ namespace ImmortalSword.Battle
             MonsterLegion.OnGameRelease();
             Immortal.OnGameRelease();
             if (_unityProxy.onRelease != null)
-                _unityProxy.onRelease();
+                _unityProxy.onRelease.Invoke();
             if (_luaProxy != null) 
                 _luaProxy.OnGameRelease();
             Game.EffectPlayer.OnGameRelease();

@@ -37,7 +37,6 @@ namespace ImmortalSword.Battle
 
     private void Start()
     {
-      _startTime = DateTime.Now;
       _BgChangeAni = GetComponent<Animator>();
 
       _delegateQualityChange = new Action<int>(OnQualityChange);
@@ -56,11 +55,11 @@ namespace ImmortalSword.Battle
       _quality = PlayerPrefs.GetInt("Quality", QUALITY_LOW + 1);
 
       _startTime = DateTime.Now;
-      // The start season is random. Moving _startTime ahead by that many periods makes the formula
+      // The start season is random. Moving _startTime back by that many periods makes the formula
       // in Update yield the same season, so no switch fires at once.
       _state = UnityEngine.Random.Range(STATE_SPRING, STATE_WINTER + 1);
       var sec = _state * _interval * 60;
-      _startTime = _startTime.AddSeconds(sec);
+      _startTime = _startTime.AddSeconds(-sec);
 
       ShowBg(_state, false);
     }

@@ -25,17 +25,17 @@ namespace ImmortalSword.Battle
 
       // Unscaled time, so the delay counts real seconds whatever scale is set.
       _passTime += Time.unscaledDeltaTime;
-      // With the defaults the scale is 1 (1.5 when recalling) for the first 6 seconds, then 2.25
-      // (1.5 when recalling).
+      // With the defaults the scale is 1 (1.5 when recalling) for the first 6 seconds, then 1.5
+      // (2.25 when recalling).
       if (_passTime > _delayScaleTime)
       {
         if (_isRecalling)
         {
-          SetTimeScale(_gameTimeScale);
+          SetTimeScale(_gameTimeScale * _recallTimeScale);
         }
         else
         {
-          SetTimeScale(_gameTimeScale * _recallTimeScale);
+          SetTimeScale(_gameTimeScale);
         }
       }
       else

@@ -10,7 +10,7 @@ namespace ImmortalSword.LuaApi
     /// Static API exposed to Lua through xLua; most calls here do nothing when the battle object
     /// they need is not found.
     /// </summary>
-    [XLua.LuaCallCSharp]
+    [global::XLua.LuaCallCSharp]
     public static class LuaBattle
     {
         public static void Initial()

@@ -7,7 +7,7 @@ namespace ImmortalSword.LuaApi
     /// Sound ids go to the game's audio player, while the on/off flags and music pause/resume go
     /// straight to Audio.
     /// </summary>
-    [XLua.LuaCallCSharp]
+    [global::XLua.LuaCallCSharp]
     public static class LuaMedia
     {
         public static void PlaySound(uint id)

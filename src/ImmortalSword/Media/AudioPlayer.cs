@@ -59,7 +59,7 @@ namespace ImmortalSword.Media
 
             if (_clipMap.TryGetValue(id, out var clip))
             {
-                Audio.PlaySound(clip);
+                SelmeTix.Media.Audio.PlaySound(clip);
             }
             else
             {
@@ -85,14 +85,14 @@ namespace ImmortalSword.Media
             _clipMap.Add(assetId, clip);
             _loadingMap.Remove(assetId);
 
-            Audio.PlaySound(clip);
+            SelmeTix.Media.Audio.PlaySound(clip);
         }
 
         public void PlayMusic(uint id)
         {
             if (_clipMap.TryGetValue(id, out var clip))
             {
-                Audio.PlayMusic(clip);
+                SelmeTix.Media.Audio.PlayMusic(clip);
             }
             else
             {
@@ -109,7 +109,7 @@ namespace ImmortalSword.Media
 
         public void StopMusic()
         {
-            Audio.StopMusic();
+            SelmeTix.Media.Audio.StopMusic();
         }
 
         private IEnumerator LoadAndPlayMusic(uint assetId, string name)
@@ -120,7 +120,7 @@ namespace ImmortalSword.Media
             _clipMap.Add(assetId, clip);
             _loadingMap.Remove(assetId);
 
-            Audio.PlayMusic(clip);
+            SelmeTix.Media.Audio.PlayMusic(clip);
         }
 
         private IEnumerator LoadAndPlayButtonClick()
@@ -130,7 +130,7 @@ namespace ImmortalSword.Media
             yield return result;
             _buttonClick = result.Value;
 
-            Audio.PlaySound(_buttonClick);
+            SelmeTix.Media.Audio.PlaySound(_buttonClick);
         }
 
         public void PlayButtonClick()
@@ -138,7 +138,7 @@ namespace ImmortalSword.Media
             // Unity's bool check also treats a destroyed clip as missing, which starts a reload.
             if (_buttonClick)
             {
-                Audio.PlaySound(_buttonClick);
+                SelmeTix.Media.Audio.PlaySound(_buttonClick);
             }
             else
             {
@@ -155,14 +155,14 @@ namespace ImmortalSword.Media
             yield return result;
             _buttonCancel = result.Value;
 
-            Audio.PlaySound(_buttonCancel);
+            SelmeTix.Media.Audio.PlaySound(_buttonCancel);
         }
 
         public void PlayButtonCancel()
         {
             if (_buttonCancel)
             {
-                Audio.PlaySound(_buttonCancel);
+                SelmeTix.Media.Audio.PlaySound(_buttonCancel);
             }
             else
             {

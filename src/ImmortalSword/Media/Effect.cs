@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ImmortalSword.Asset;
-using ImmortalSword.Data.Repository;
 using SelmeTix.Algorithm;
 using SelmeTix.Time;
 using SelmeTix.Unity;

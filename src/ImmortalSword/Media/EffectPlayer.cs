@@ -78,16 +78,16 @@ namespace ImmortalSword.Media
 
             foreach (var obj in _config.pointHits)
             {
-                Effect.Preheat(obj, 3);
+                SelmeTix.Media.Effect.Preheat(obj, 3);
             }
-            Effect.Preheat(_config.lineHit, 3);
-            Effect.Preheat(_config.columnHit, 3);
-            Effect.Preheat(_config.kill, 5);
+            SelmeTix.Media.Effect.Preheat(_config.lineHit, 3);
+            SelmeTix.Media.Effect.Preheat(_config.columnHit, 3);
+            SelmeTix.Media.Effect.Preheat(_config.kill, 5);
         }
 
         public void ClearCache()
         {
-            Effect.Clear();
+            SelmeTix.Media.Effect.Clear();
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace ImmortalSword.Media
             pos.z = 0;
             // Points the effect's up axis along dir, keeping its forward axis on world z.
             var rot = Quaternion.LookRotation(Vector3.forward, dir);
-            Effect.PlayOnParent(prefab, layer, pos, rot);
+            SelmeTix.Media.Effect.PlayOnParent(prefab, layer, pos, rot);
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace ImmortalSword.Media
         public void PlaySmoke(Vector3 pos)
         {
             var layer = BattleSystem.EffectLayer;
-            Effect.PlayOnParent(_config.smoke, layer, pos);
+            SelmeTix.Media.Effect.PlayOnParent(_config.smoke, layer, pos);
         }
 
         public void PlayHitDead(Vector2 pos)
@@ -130,8 +130,8 @@ namespace ImmortalSword.Media
             var layer = BattleSystem.EffectLayer;
             var rot = Quaternion.identity;
             var z = UnityEngine.Random.Range(0f, 180f);
-            rot.z += z;
-            Effect.PlayOnParent(prefab, layer, pos, rot);
+            rot = Quaternion.Euler(0f, 0f, z);
+            SelmeTix.Media.Effect.PlayOnParent(prefab, layer, pos, rot);
             // The effect is already spawned when Shake runs, so a missing CameraShake throws after
             // it appears.
             Shake.BisOnShake = true;
@@ -141,14 +141,14 @@ namespace ImmortalSword.Media
         {
             var layer = BattleSystem.EffectLayer;
             var pos = BattleSystem.MonsterLegion.LineCenter(line);
-            Effect.PlayOnParent(_config.lineHit, layer, pos);
+            SelmeTix.Media.Effect.PlayOnParent(_config.lineHit, layer, pos);
         }
 
         public void PlayColumnHit(int ln, int col)
         {
             var layer = BattleSystem.EffectLayer;
             var pos = BattleSystem.MonsterLegion.ColumnCenter(ln, col);
-            Effect.PlayOnParent(_config.columnHit, layer, pos);
+            SelmeTix.Media.Effect.PlayOnParent(_config.columnHit, layer, pos);
         }
 
         public void PlayChainHit(Vector2 start, Vector2 end)
@@ -159,7 +159,7 @@ namespace ImmortalSword.Media
             // one-unit prefab spans start to end. Example: from (0,0) to (3,4) the z scale is 5.
             var rot = Quaternion.LookRotation(dir, Vector3.forward);
             var len = new Vector3(1, 1, dir.magnitude);
-            Effect.PlayOnParent(_config.chainHit, layer, start, rot, len);
+            SelmeTix.Media.Effect.PlayOnParent(_config.chainHit, layer, start, rot, len);
         }
 
         /// <summary>
@@ -184,14 +184,14 @@ namespace ImmortalSword.Media
                 return 0;
             }
 
-            var uid = Effect.PlayOnParent(prefab, parent, localPos, localRotation);
+            var uid = SelmeTix.Media.Effect.PlayOnParent(prefab, parent, localPos, localRotation);
             // With recycleTime at 0 or below, the effect keeps playing until it is stopped by its
             // id.
             if (recycleTime > 0)
             {
                 SelmeTix.Time.Timer.SetTimeout(recycleTime, () =>
                 {
-                    Effect.Stop(uid);
+                    SelmeTix.Media.Effect.Stop(uid);
                 });
             }
 
@@ -204,14 +204,22 @@ namespace ImmortalSword.Media
             // dir is converted into the parent's local space because the effect sits under the
             // parent. The z scale uses the world distance.
             var rot = Quaternion.LookRotation(parent.InverseTransformDirection(dir), Vector3.back);
-            return Effect.PlayOnParent(_config.treatLine, parent, Vector3.zero, rot, new Vector3(1, 1, dir.magnitude));
+            return SelmeTix.Media.Effect.PlayOnParent(_config.treatLine, parent, Vector3.zero, rot, new Vector3(1, 1, dir.magnitude));
         }
 
         public uint PlayBuffDevour(Transform parent)
         {
             // Faces world forward whatever the parent's rotation is.
             var rot = Quaternion.LookRotation(parent.InverseTransformDirection(Vector3.forward));
-            return Effect.PlayOnParent(_config.devourBuff, parent, Vector3.zero, rot);
+            return SelmeTix.Media.Effect.PlayOnParent(_config.devourBuff, parent, Vector3.zero, rot);
+        }
+
+        /// <summary>
+        /// 播放符文特效: a rune over the whole field, at the origin of the effect layer.
+        /// </summary>
+        public void PlayRune(int id)
+        {
+            PlayRune(id, Vector2.zero);
         }
 
         /// <summary>
@@ -234,7 +242,7 @@ namespace ImmortalSword.Media
             }
 
             var layer = BattleSystem.EffectLayer;
-            Effect.PlayOnParent(prefab, layer, pos);
+            SelmeTix.Media.Effect.PlayOnParent(prefab, layer, pos);
         }
 
         /// <summary>
@@ -253,22 +261,22 @@ namespace ImmortalSword.Media
                 throw new Exception(string.Format("Rune effect not found: {0}", id));
             }
 
-            return Effect.PlayOnParent(layer, parent);
+            return SelmeTix.Media.Effect.PlayOnParent(layer, parent);
         }
 
         public void Stop(uint id)
         {
-            Effect.Stop(id);
+            SelmeTix.Media.Effect.Stop(id);
         }
 
         public void StopAll()
         {
-            Effect.StopAll();
+            SelmeTix.Media.Effect.StopAll();
         }
 
         public void StopEmit(uint id)
         {
-            Effect.StopEmit(id);
+            SelmeTix.Media.Effect.StopEmit(id);
         }
 
         /// <summary>

@@ -53,9 +53,8 @@ namespace ImmortalSword.Media
             {
                 var rot = Quaternion.identity;
                 var addAngle = UnityEngine.Random.Range(0f, 180f);
-                // Adds to the raw quaternion component, not an angle, so the result is not
-                // normalized and not a rotation of addAngle degrees.
-                rot.z += addAngle;
+                // A random turn about z of up to 180 degrees.
+                rot = Quaternion.Euler(0f, 0f, addAngle);
                 Effect.PlayOnParent(1008, EffectLayer, pos, rot);
             }
             // The camera shakes on every death even when the death effect is switched off.

@@ -4,7 +4,7 @@ using SelmeTix.Algorithm;
 namespace ImmortalSword.Battle.Buff
 {
     /// <summary>
-    /// One pool per buff type. Get throws for any type not listed here, Cyclone included.
+    /// One pool per buff type. Get throws for any type not listed here.
     /// </summary>
     public class BuffFactory
     {
@@ -20,7 +20,8 @@ namespace ImmortalSword.Battle.Buff
                 {(int)BuffType.Seal, new GenericPool<SealBuff,BasicBuff>()},
                 {(int)BuffType.Reinforce, new GenericPool<ReinforceBuff,BasicBuff>()},
                 {(int)BuffType.Shield, new GenericPool<ShieldBuff,BasicBuff>()},
-                {(int)BuffType.Iron, new GenericPool<IronBuff,BasicBuff>()}
+                {(int)BuffType.Iron, new GenericPool<IronBuff,BasicBuff>()},
+                {(int)BuffType.Cyclone, new GenericPool<CycloneBuff,BasicBuff>()}
             };
         }
 

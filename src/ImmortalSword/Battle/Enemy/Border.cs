@@ -1,4 +1,3 @@
-using ImmortalSword.Math;
 using UnityEngine;
 
 namespace ImmortalSword.Battle.Enemy

@@ -168,9 +168,10 @@ namespace ImmortalSword.Battle.Enemy {
         }
         
         /// <summary>
-        /// Freeing the old unit's board slot lets the new unit take the same line and column.
+        /// Freeing the old unit's board slot lets the new unit take the same line and column. A prop
+        /// ignores hp, and a monster gets at least 1.
         /// </summary>
-        public void ReplaceUnit(Unit unit, uint id, int hp) {
+        public void ReplaceUnit(Unit unit, uint id, int hp = 0) {
             var ln = unit.Line;
             var col = unit.Column;
             

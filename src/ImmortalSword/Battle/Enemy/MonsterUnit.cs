@@ -145,7 +145,8 @@ namespace ImmortalSword.Battle.Enemy {
             // A border is taken on every Initial and returned in Release. Collider depends on it,
             // so it is only valid between those two calls.
             _border = _factory.RandomMake(Trans);
-            _border.ViewNode.SetParent(borderNode, _border.LocalRotation);
+            _border.ViewNode.SetParent(borderNode, false);
+            _border.ViewNode.localRotation = _border.LocalRotation;
             _border.SetSize(info.size);
 
             // A skill of 0 means the monster has no feature.
@@ -210,6 +211,9 @@ namespace ImmortalSword.Battle.Enemy {
             if (_dissolveTween.IsPlaying) {
                 _dissolveTween.Interrupt(false);
                 _border.RevertMaterial();
+                // Only OnDissolveComplete turns the collider back on, so an interrupted death
+                // dissolve must do it here before the border goes back to its pool.
+                _border.SetColliderEnable(true);
             }
 
             if (_hpHideTween.IsPlaying) {
@@ -436,12 +440,15 @@ namespace ImmortalSword.Battle.Enemy {
 
         #region Buff
 
-        public void AddBuff(BuffType type, int rounds, int arg0 = 0, int arg1 = 0) {
+        /// <summary>
+        /// Without rounds the buff lasts until it is removed.
+        /// </summary>
+        public void AddBuff(BuffType type, int rounds = -1, int arg0 = 0, int arg1 = 0) {
             // Group 0 is used for buffs that are not grouped.
             _buffs.Add(type, 0, rounds, arg0, arg1);
         }
 
-        public void AddGroupBuff(BuffType type, int group, int rounds, int arg0=0, int arg1=0) {
+        public void AddGroupBuff(BuffType type, int group, int rounds = -1, int arg0=0, int arg1=0) {
             _buffs.Add(type, group, rounds, arg0, arg1);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using DG.Tweening;
 using ImmortalSword.Battle.Config;
 using ImmortalSword.Battle.Enemy.Feature;
 using ImmortalSword.Battle.Player;

@@ -79,6 +79,9 @@ namespace ImmortalSword.Battle.Player
     // [技能] 正在点选中
     private bool _touching;
 
+    // [技能] last touch position while selecting
+    private Vector2 _touchPosition;
+
     // 【瞄准角度】
     private float _aimAngle;
 
@@ -488,12 +491,14 @@ namespace ImmortalSword.Battle.Player
         if (IsTouch())
         {
           _touching = true;
+          _touchPosition = Input.GetTouch(0).position;
         }
         return;
       }
 
       if (IsTouch())
       {
+        _touchPosition = Input.GetTouch(0).position;
         return;
       }
 
@@ -502,7 +507,8 @@ namespace ImmortalSword.Battle.Player
 #if UNITY_EDITOR || UNITY_STANDALONE_WIN
       pos = Input.mousePosition;
 #else
-      pos = Input.GetTouch(0).position;
+      // the touch has ended, so GetTouch(0) is gone: the last position it had
+      pos = _touchPosition;
 #endif
       var target = Physics2D.OverlapCircle(_camera.ScreenToWorldPoint(pos), 0, 1 << CustomLayer.Monster);
       if (target)

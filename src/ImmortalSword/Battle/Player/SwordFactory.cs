@@ -1,6 +1,4 @@
 using ImmortalSword.Asset;
-using ImmortalSword.Extension;
-using ImmortalSword.Math;
 using ImmortalSword.XLua;
 using System;
 using System.Collections;

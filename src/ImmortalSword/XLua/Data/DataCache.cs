@@ -48,6 +48,11 @@ namespace ImmortalSword.XLua.Data
         {
             return CreateCache<SkillData>("CSharpProxy.DataProxy.GetSkill");
         }
+
+        public static Cache<string> CreateEffectCache()
+        {
+            return CreateCache<string>("CSharpProxy.DataProxy.GetEffect");
+        }
     }
 
     /// <summary>

@@ -77,6 +77,11 @@ namespace SelmeTix.Tween.Component
             }
         }
 
+        public void Play()
+        {
+            Play(false);
+        }
+
         public void Play(bool inverse)
         {
             // If the object is inactive and playOnAwake is set, enabling it runs OnEnable's

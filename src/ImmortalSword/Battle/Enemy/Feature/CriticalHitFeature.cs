@@ -1,4 +1,3 @@
-using SelmeTix.Logger;
 using UnityEngine;
 
 namespace ImmortalSword.Battle.Enemy.Feature

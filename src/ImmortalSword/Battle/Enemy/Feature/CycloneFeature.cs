@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ImmortalSword.Battle.Buff;
-using SelmeTix.Logger;
 using SelmeTix.Media;
 using UnityEngine;
 

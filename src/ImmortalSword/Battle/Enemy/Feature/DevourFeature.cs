@@ -1,5 +1,4 @@
 using ImmortalSword.Battle.Buff;
-using SelmeTix.Logger;
 using UnityEngine;
 
 namespace ImmortalSword.Battle.Enemy.Feature
@@ -54,7 +53,7 @@ namespace ImmortalSword.Battle.Enemy.Feature
                 if (legion.DevourMonster(MonsterUnit, unit as MonsterUnit))
                 {
                     count++;
-                    if (count > max)
+                    if (count >= max)
                     {
                         break;
                     }

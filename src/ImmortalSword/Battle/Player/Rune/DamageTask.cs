@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ImmortalSword.Math;
 using UnityEngine;
 
 namespace ImmortalSword.Battle.Player.Rune
