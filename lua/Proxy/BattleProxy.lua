@@ -11,6 +11,8 @@ end
 
 local M = {}
 
+local StartDelay = 1
+
 -- State a test can read.
 local function reset(self)
     self.round = 0        -- legion rounds (OnNextRound)
@@ -44,7 +46,11 @@ function M:Initial()
     reset(self)
     local battle = LuaBattle()
     battle.OnLogin()
-    battle.GameStart() -- runs OnGameInit, then OnGameStart
+    -- Initial runs while the scene wakes: the start waits a second, as a start screen would, so the
+    -- scene's Start methods have run and its factories have loaded.
+    CS.SelmeTix.Time.Timer.SetTimeout(StartDelay, function()
+        battle.GameStart() -- runs OnGameInit, then OnGameStart
+    end, false)
 end
 
 function M:Release()

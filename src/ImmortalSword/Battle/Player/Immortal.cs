@@ -78,10 +78,19 @@ namespace ImmortalSword.Battle.Player
         }
 
         /// <summary>
-        /// Nothing more to start: the first volley waits for the player round.
+        /// The first player round begins once the swords that OnGameInit loads are in hand.
         /// </summary>
         public void OnGameStart()
         {
+            StartCoroutine(StartFirstRound());
+        }
+
+        private IEnumerator StartFirstRound()
+        {
+            yield return BattleSystem.SwordFactory.WaitInitialComplete();
+            while (_swords.Count == 0)
+                yield return null;
+            BattleSystem.PlayerRoundStart();
         }
 
         public void OnRoundStart()
