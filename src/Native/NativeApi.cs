@@ -258,10 +258,9 @@ namespace Native
         /// <param name="msg"></param>
         private void DownloadGameCallback(string msg)
         {
-            // The value -1 is overwritten, because TryParse sets 0 on failure. So an unparsable
-            // message counts as success.
+            // An unparsable message keeps -1, so it counts as failure.
             var success = -1;
-            int.TryParse(msg, out success);
+            if (!int.TryParse(msg, out success)) success = -1;
             this.OnDownloadGameFinished(success == 0);
         }
 
@@ -283,8 +282,8 @@ namespace Native
         private void InstallApkCallback(string msg)
         {
             int succeed = -1;
-            // The same applies here: a bad message yields 0 and is taken as success.
-            int.TryParse(msg, out succeed);
+            // The same applies here: a bad message keeps -1 and is taken as failure.
+            if (!int.TryParse(msg, out succeed)) succeed = -1;
             this.OnInstallGameFinished(succeed == 0);
         }
 

@@ -8,6 +8,9 @@ namespace UnityEngine
     {
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 
+        /// <summary>Unity's default bundle identifier for a project with no Player Settings of its own.</summary>
+        public static string identifier => "com.DefaultCompany.ImmortalSword";
+
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
     }
 }

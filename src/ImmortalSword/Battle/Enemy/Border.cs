@@ -53,8 +53,10 @@ namespace ImmortalSword.Battle.Enemy
 
         public void Rotate()
         {
-            // The delegate is cached so that repeated Rotate calls do not allocate a new one.
+            // The delegate is cached so that repeated Rotate calls do not allocate a new one. A
+            // repeated call replaces the running timer, so the border never spins twice.
             _onUpdateRotation ??= UpdateRotation;
+            StopRotate();
             _rotateTimer = SelmeTix.Time.Timer.SetInterval(0, _onUpdateRotation);
         }
 

@@ -618,9 +618,9 @@ namespace ImmortalSword.Battle.Enemy
 
         public void Retreat(int lines)
         {
-            // Clamped so _movedLines stays at least _monsterHead + 1. E.g. moved 10, head 7 and a
-            // request of 5 give 2.
-            lines = Math.Min(_movedLines - _monsterHead - 1, lines);
+            // Clamped so _movedLines stays at least _monsterHead + 1, and never below 0. E.g. moved
+            // 10, head 7 and a request of 5 give 2.
+            lines = Math.Max(0, Math.Min(_movedLines - _monsterHead - 1, lines));
             _backLines += lines;
             _movedLines -= lines;
             _pos.y += _cellSize.y * lines;
