@@ -82,7 +82,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object, scene and asset alike, as a new run of the player would start.</summary>
+        /// <summary>Destroys every object, scene and asset alike (and forgets the registered assets), as a new run of the player would start.</summary>
         public static void Reset()
         {
             foreach (var go in s_Objects.ToArray())
@@ -96,6 +96,7 @@ namespace UnityEngine
             s_DelayedDestroy.Clear();
             s_FixedAccumulator = 0f;
             Time.timeScale = 1f;
+            ResourcesStandIn.Clear();
             Input.Reset();
         }
 

@@ -282,6 +282,7 @@ namespace UnityEngine
         {
             if (!moved.IsCircle || body == null || !moves.TryGetValue(body, out var move)) return false;
             var length = move.magnitude;
+            if (length == 0f) return false;
             return other.CircleCast(moved.Center - move, moved.Radius, move / length, length, out _, out _, out _);
         }
 

@@ -43,6 +43,8 @@ namespace UnityEngine
             list.Add(asset);
         }
 
+        internal static void Clear() => s_Assets.Clear();
+
         internal static Object Find(string path, Type type)
         {
             if (!s_Assets.TryGetValue(path, out var list)) return null;

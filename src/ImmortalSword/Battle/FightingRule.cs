@@ -88,7 +88,7 @@ namespace ImmortalSword.Battle
             {
                 BlockHit(sword, unit);
             }
-            else
+            else if (result != HitResult.Miss)
             {
                 PreciseHit(sword, unit, result);
             }

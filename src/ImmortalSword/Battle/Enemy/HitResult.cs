@@ -2,8 +2,8 @@ namespace ImmortalSword.Battle.Enemy
 {
     /// <summary>
     /// How a unit answers a hit. FightingRule deals damage for Normal, ignores Nothing, lets
-    /// Blocked through only when shields are ignored, and treats the rest as a precise hit
-    /// (Critical doubles the damage).
+    /// Blocked through only when shields are ignored, reports Miss without damage, and treats the
+    /// rest as a precise hit (Critical doubles the damage).
     /// </summary>
     public enum HitResult
     {
@@ -25,8 +25,8 @@ namespace ImmortalSword.Battle.Enemy
         /// </summary>
         Nothing,
         /// <summary>
-        /// The same outcome as Nothing, under the name PropUnit uses: a prop acts on its own hit.
+        /// A prop acted on its own hit: the rule deals no damage but still reports the hit.
         /// </summary>
-        Miss = Nothing,
+        Miss,
     }
 }

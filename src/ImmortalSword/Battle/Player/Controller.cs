@@ -16,6 +16,7 @@ namespace ImmortalSword.Battle.Player
 
     // 射线查找距离
     private const float RaycastDistance = 100f;
+    private const float FineAimScale = 0.5f;
 
     // 引导线材质主纹理
     private static readonly int MainTexId = Shader.PropertyToID("_MainTex");
@@ -241,6 +242,9 @@ namespace ImmortalSword.Battle.Player
         deltaAngle += 360;
       }
 
+      // Dragging back and forth within the fine range turns the aim at a finer scale.
+      UpdateFineAimRange(deltaAngle);
+      _aimScale = _fineAiming ? FineAimScale : 1;
       _aimAngle = Mathf.Clamp(_aimAngle + deltaAngle * _aimScale, -maxEmitAngle, maxEmitAngle);
       RecordAim();
       _direction = Quaternion.Euler(0, 0, _aimAngle) * Vector2.up;
