@@ -16,3 +16,10 @@ Main = {}
 function Main.Launch()
     require 'Log'('Lua side up: ' .. _VERSION)
 end
+
+-- The player's graphics quality (1 = low), from the settings: kept in PlayerPrefs "Quality", which
+-- the battle scene reads when it starts, and raised to C# as "EVENT_QUALITY" for what is showing.
+function Main.SetQuality(quality)
+    CS.UnityEngine.PlayerPrefs.SetInt('Quality', quality)
+    CS.XLuaMessenger.Broadcast('EVENT_QUALITY', quality)
+end

@@ -7,7 +7,6 @@ using UnityEngine.Rendering;
 
 using SelmeTix.Time;
 using ImmortalSword.LuaApi;
-using DataCenter = ImmortalSword.LuaApi.DataCenter;
 using SelmeTix.Unity;
 using ImmortalSword.Asset;
 using XLua;
@@ -110,8 +109,7 @@ public class RenderImage
 
     public void Dispose()
     {
-        // This destroys the scene camera found in the constructor, not a copy.
-        GameObject.Destroy(_camera.gameObject);
+        // The camera is the scene's, shared with later viewers: it is left (inactive) in place.
         DestroyTexture();
 
         _image.Dispose();

@@ -30,12 +30,13 @@ local M = {
     [1033] = { state_1 = 33, value_1 = 10, round_time_1 = 2 }, -- Fire: burn 10% max hp for 2 rounds
     [1036] = { state_1 = 36, value_1 = 3 },                    -- Mirror: extra mirror hp +3
 
-    -- Runes (RuneFactory), id 2000 + task type. target_1: 3 all monsters, 6 one at random.
+    -- Runes (RuneFactory), id 2000 + task type. target_1: 1 one the player picks, 3 all monsters,
+    -- 6 one at random.
     [2001] = { state_1 = 1, target_1 = 3, trigger_time_1 = 1, value_1 = 20,           -- ConstantHit
                effect_3d = 'rune_cast', effect_3d_hit = 'rune_hit', damage_delay = 300 },
     [2002] = { state_1 = 2, target_1 = 6, trigger_time_1 = 1, value_1 = 150,          -- PercentHit
                effect_3d = 'rune_cast', effect_3d_hit = 'rune_hit', damage_delay = 300 },
-    [2003] = { state_1 = 3, target_1 = 6, trigger_time_1 = 1,                         -- FatalHit
+    [2003] = { state_1 = 3, target_1 = 1, trigger_time_1 = 1,                         -- FatalHit
                effect_3d = 'rune_cast', effect_3d_hit = 'rune_hit', damage_delay = 300 },
     [2005] = { state_1 = 5, target_1 = 3, round_time_1 = 2,                           -- Freeze
                effect_3d = 'rune_cast', damage_delay = 300 },

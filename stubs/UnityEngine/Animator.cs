@@ -9,10 +9,12 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         internal readonly List<int> m_States = new List<int>();
+        internal readonly string[] m_Names;
 
         /// <summary>The stand-in's own way to make a controller (Unity's editor builds them): its state names.</summary>
         public RuntimeAnimatorController(params string[] states)
         {
+            m_Names = states;
             // A state answers to its own name and to its path in the layer.
             foreach (var state in states)
             {
@@ -22,7 +24,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Animator : Behaviour
+    public sealed partial class Animator : Behaviour
     {
         private static readonly uint[] CrcTable = MakeCrcTable();
 

@@ -16,7 +16,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Camera : Behaviour
+    public sealed partial class Camera : Behaviour
     {
         public bool orthographic;
         public float orthographicSize = 5f;

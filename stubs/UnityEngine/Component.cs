@@ -8,9 +8,9 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject m_GameObject;
-        internal bool m_Awoken;
+        internal bool m_Awoken; // a MonoBehaviour: Awake was sent; an engine component: it is live
 
-        /// <summary>An engine component's own start when it first becomes live (playOnAwake and the like).</summary>
+        /// <summary>An engine component's own start each time it becomes live (playOnAwake and the like).</summary>
         internal virtual void OnEngineAwake()
         {
         }

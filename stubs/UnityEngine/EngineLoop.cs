@@ -85,9 +85,13 @@ namespace UnityEngine
         /// <summary>Destroys every object, scene and asset alike (and forgets the registered assets), as a new run of the player would start.</summary>
         public static void Reset()
         {
-            foreach (var go in s_Objects.ToArray())
+            // OnDisable/OnDestroy handlers may make new objects: destroy until none is left.
+            while (s_Objects.Exists(go => !go.m_Destroyed))
             {
-                if (!go.m_Destroyed && go.transform.m_Parent == null) DestroyNow(go);
+                foreach (var go in s_Objects.ToArray())
+                {
+                    if (!go.m_Destroyed && go.transform.m_Parent == null) DestroyNow(go);
+                }
             }
 
             s_Objects.Clear();
@@ -181,23 +185,22 @@ namespace UnityEngine
         {
             if (c.m_Destroyed) return;
             var live = IsLive(c);
-            if (live && !c.m_Awoken)
+            if (!(c is MonoBehaviour b))
             {
-                c.m_Awoken = true;
-                if (c is MonoBehaviour mb)
-                {
-                    s_Behaviours.Add(mb);
-                    Send(mb, "Awake");
-                }
-                else
-                {
-                    c.OnEngineAwake();
-                }
-
-                live = IsLive(c);
+                // An engine component (particles, audio) plays on awake each time it becomes live.
+                if (live && !c.m_Awoken) c.OnEngineAwake();
+                c.m_Awoken = live;
+                return;
             }
 
-            if (!(c is MonoBehaviour b)) return;
+            if (live && !b.m_Awoken)
+            {
+                b.m_Awoken = true;
+                s_Behaviours.Add(b);
+                Send(b, "Awake");
+                live = IsLive(b);
+            }
+
             if (live && b.enabled && !b.m_OnEnableCalled)
             {
                 b.m_OnEnableCalled = true;

@@ -34,7 +34,7 @@ namespace UnityEngine
         }
     }
 
-    public class Material : Object
+    public partial class Material : Object
     {
         public Color color = Color.white;
         public Shader shader;
@@ -74,11 +74,11 @@ namespace UnityEngine
         public void SetTextureScale(int nameID, Vector2 value) => m_TextureScales[nameID] = value;
     }
 
-    public class Texture : Object
+    public partial class Texture : Object
     {
     }
 
-    public sealed class Sprite : Object
+    public sealed partial class Sprite : Object
     {
     }
 

@@ -38,6 +38,8 @@ namespace XLua
             }
 
             nlua = new NLua.Lua();
+            // Strings cross between C# and Lua as UTF-8, as in xLua.
+            nlua.State.Encoding = System.Text.Encoding.UTF8;
             nlua.UseTraceback = true;
             translator = new ObjectTranslator(this);
             ObjectTranslatorPool.Instance.Add(L, translator);

@@ -96,6 +96,7 @@ return H";
         private readonly Dictionary<int, object> objects = new Dictionary<int, object>();
         private int nextObjectIndex = 1;
         private int helpersRef;
+        private bool referencesLoaded;
 
         internal ObjectTranslator(LuaEnv env)
         {
@@ -132,11 +133,26 @@ return H";
         private int FindClass(IntPtr L)
         {
             var name = KLua.FromIntPtr(L).ToString(1);
-            Type type = null;
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            var type = FindType(name);
+            if (type == null && !referencesLoaded)
             {
-                type = assembly.GetType(name);
-                if (type != null) break;
+                // Unity has every script assembly loaded from the start; .NET loads them on first use.
+                referencesLoaded = true;
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    foreach (var referenced in assembly.GetReferencedAssemblies())
+                    {
+                        try
+                        {
+                            System.Reflection.Assembly.Load(referenced);
+                        }
+                        catch (System.IO.IOException)
+                        {
+                        }
+                    }
+                }
+
+                type = FindType(name);
             }
 
             if (type == null) return 0;
@@ -152,6 +168,17 @@ return H";
             }
 
             return 1;
+        }
+
+        private static Type FindType(string name)
+        {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var type = assembly.GetType(name);
+                if (type != null) return type;
+            }
+
+            return null;
         }
 
         /// <summary>typeof(CS.Namespace.Type) in scripts: the System.Type of a class.</summary>

@@ -6,7 +6,7 @@ using System.Collections;
 using SelmeTix;
 using SelmeTix.Time;
 using System.IO;
-using ImmortalSword.Native;
+using Native;
 using ZXing;
 
 namespace ImmortalSword.LuaApi
@@ -85,7 +85,7 @@ namespace ImmortalSword.LuaApi
         static IEnumerator RuntimeSaveShareImage(GComponent comp)
         {
             var dp = comp.displayObject;
-            dp.EnterPaintingMode(_requestorId);
+            dp.EnterPaintingMode(_requestorId, null);
             yield return null;
             
             var rt = dp.paintingGraphics.texture.nativeTexture as RenderTexture;

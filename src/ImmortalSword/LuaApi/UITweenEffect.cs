@@ -3,7 +3,7 @@ using SelmeTix.Tween;
 
 namespace ImmortalSword.LuaApi
 {
-    [XLua.LuaCallCSharp]
+    [global::XLua.LuaCallCSharp]
     public class UITweenEffect : TweenEffect
     {
         /// <summary>

@@ -88,6 +88,9 @@ namespace ImmortalSword.Media
         public void ClearCache()
         {
             SelmeTix.Media.Effect.Clear();
+            // The id effects (seasons) too: an instance left in the unloaded scene is destroyed
+            // with it, and must not go back to the pool.
+            Effect.Clear();
         }
 
         /// <summary>

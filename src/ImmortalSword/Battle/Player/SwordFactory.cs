@@ -155,11 +155,11 @@ namespace ImmortalSword.Battle.Player
 
         public bool TryGetSkillId(out uint skill, out int swordIdx)
         {
-            // A skill id of 0 means no skill. swordIdx stays 0 when no slot matches; if several
-            // slots match, the last one wins.
+            // A skill id of 0 means no skill. swordIdx stays 0 when no slot matches. Slots past the
+            // unlocked count keep stale ids from an earlier load, so they are not read.
             _getSwordSkill(out skill, out var swordId, out _);
             swordIdx = 0;
-            for (var i = 0; i < MaxSwordType; ++i)
+            for (var i = 0; i < _extraSwordNumber; ++i)
             {
                 if (swordId == _extraSlots[i])
                 {

@@ -5,17 +5,12 @@ using UnityEngine;
 namespace ImmortalSword.Battle.Enemy.Reorder
 {
     /// <summary>
-    /// Takes every size-1 unit off the board and puts them back in random empty cells of a 9-line
-    /// board.
+    /// Takes every size-1 unit off the board and puts them back in random empty cells of the
+    /// enemy field: the board's MaxLines lines down from its last line, where no unit has reached
+    /// the terminus.
     /// </summary>
     public class RandomMove : IReorderRule
     {
-        /// <summary>
-        /// Used as the starting count of empty cells for the placement odds.
-        /// </summary>
-        private const int EmptySlots = 5 * 9;
-        private const int MaxLines = 9;
-        
         private readonly List<Unit> _unitList;
         private UnitBoard _board;
 
@@ -50,12 +45,17 @@ namespace ImmortalSword.Battle.Enemy.Reorder
             if (count <= 0)
                 return;
             
-            int emptySlots = EmptySlots;
+            // The placement odds need the true count of empty cells, so every unit finds one.
+            int first = _board.LastLine - _board.MaxLines + 1;
+            int emptySlots = 0;
+            for (int ln = first; ln <= _board.LastLine; ln++)
+                for (int col = 0, max = _board.MaxColumn(ln); col < max; col++)
+                    if (_board.IsCellEmpty(ln, col)) emptySlots++;
             var enumerator = _unitList.RandomEnumerator(count);
             Unit unit = null;
             if (enumerator.MoveNext())
                 unit = enumerator.Current;
-            for (int ln = 0; ln < MaxLines; ln++)
+            for (int ln = first; ln <= _board.LastLine; ln++)
             {
                 int max = _board.MaxColumn(ln);
                 for (int col = 0; col < max; col++)

@@ -117,6 +117,14 @@ namespace ImmortalSword.Battle.Player.Rune
         /// </summary>
         public void Cast()
         {
+            // A rune used up does not cast, and the aim comes back at once.
+            if (_usableTimes <= 0)
+            {
+                BattleSystem.OnRuneCompleted();
+                return;
+            }
+
+            --_usableTimes;
             if (NeedManualSelect())
             {
                 ManualSelectTarget();
