@@ -37,8 +37,6 @@ namespace UnityEngine
 
         public Component GetComponent(System.Type type) => m_GameObject.GetComponent(type);
 
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
 
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
@@ -48,8 +46,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-
-        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
 
         public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
 
@@ -116,6 +112,5 @@ namespace UnityEngine
             }
         }
 
-        public static void print(object message) => Debug.Log(message);
     }
 }

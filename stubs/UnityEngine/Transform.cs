@@ -95,20 +95,11 @@ namespace UnityEngine
 
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
-        public Vector3 TransformVector(Vector3 vector) => rotation * Vector3.Scale(lossyScale, vector);
-
         public Vector3 InverseTransformVector(Vector3 vector) => Divide(Quaternion.Inverse(rotation) * vector, lossyScale);
 
         private static Vector3 Divide(Vector3 v, Vector3 s)
         {
             return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
-        }
-
-        public void Translate(Vector3 translation) => position += rotation * translation;
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.Self ? rotation * translation : translation;
         }
 
         public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
@@ -151,20 +142,6 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => m_Children[index];
 
-        public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent == null) return;
-            var list = m_Parent.m_Children;
-            list.Remove(this);
-            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
         public bool IsChildOf(Transform parent)
         {
             for (var t = this; t != null; t = t.m_Parent)
@@ -196,14 +173,6 @@ namespace UnityEngine
             }
 
             EngineLoop.Refresh(m_GameObject);
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var child in m_Children.ToArray())
-            {
-                child.SetParent(null);
-            }
         }
 
         /// <summary>Finds a child by name, or by a path of names separated by '/', among inactive ones too.</summary>
