@@ -1,11 +1,13 @@
 // The player, played by the host: each time the aim is ready (Controller waits in its ReadyAim state), a
 // finger goes down above the hero, is dragged round to this round's angle, held a moment and lifted;
 // Controller then throws the swords that way. The player aims at the monster nearest the hero, a few
-// degrees off, a different few each round.
+// degrees off, a different few each round. A volley still out after RecallAfter seconds (a sword flying
+// level between the walls never comes down) is called back, as the player does with the recall button.
 using System.Reflection;
 using ImmortalSword.Battle;
 using ImmortalSword.Battle.Enemy;
 using ImmortalSword.Battle.Player;
+using ImmortalSword.LuaApi;
 using UnityEngine;
 
 namespace Host
@@ -23,9 +25,11 @@ namespace Host
         private const float Reach = 3f; // world units from the emit point
         private const int DragFrames = 12;
         private const int HoldFrames = 15;
+        private const float RecallAfter = 20f;
 
         private int _frame = -1; // frame of the gesture, -1 while waiting for the aim
         private float _angle;
+        private float _releasedAt = -1f; // game time the volley was thrown, -1 once it is called back
 
         public int Rounds { get; private set; }
 
@@ -34,7 +38,18 @@ namespace Host
         {
             if (_frame < 0)
             {
-                if (!AimReady()) return;
+                if (!AimReady())
+                {
+                    if (_releasedAt >= 0f && Time.time - _releasedAt > RecallAfter)
+                    {
+                        Debug.Log($"[Host] the swords are out for {RecallAfter:0} s: the player calls them back");
+                        LuaBattle.RecycleSwordImmediately();
+                        _releasedAt = -1f;
+                    }
+
+                    return;
+                }
+
                 _angle = Mathf.Clamp(AngleTo(NearestMonster()) + Offsets[Rounds % Offsets.Length], -MaxAngle, MaxAngle);
                 Rounds++;
                 Debug.Log($"[Host] player round {Rounds}: {BattleSystem.MonsterLegion.MonsterCount} monsters left; the player " +
@@ -52,6 +67,7 @@ namespace Host
             {
                 InputStandIn.Release();
                 _frame = -1;
+                _releasedAt = Time.time;
             }
         }
 

@@ -82,7 +82,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object, scene and asset alike (and forgets the registered assets), as a new run of the player would start.</summary>
+        /// <summary>Destroys every object, scene and asset alike (and forgets the registered assets, the clock and the random state), as a new run of the player would start.</summary>
         public static void Reset()
         {
             // OnDisable/OnDestroy handlers may make new objects: destroy until none is left.
@@ -99,7 +99,8 @@ namespace UnityEngine
             s_PendingDestroy.Clear();
             s_DelayedDestroy.Clear();
             s_FixedAccumulator = 0f;
-            Time.timeScale = 1f;
+            Time.Reset();
+            Random.Reset();
             ResourcesStandIn.Clear();
             Input.Reset();
         }

@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine's 2D physics (this machine has no Unity): plain geometry over the enabled
 // colliders of active scene objects. Queries (CircleCast, OverlapCircle and their forms) answer as Unity
 // does; the physics step (run by EngineLoop after FixedUpdate) moves each body by its velocity and sends
-// OnCollisionEnter2D and OnTriggerEnter2D when two colliders start touching. There is no collision
-// response: the game turns its bodies itself.
+// OnCollisionEnter2D and OnTriggerEnter2D when two colliders start touching. A dynamic body stops at what it
+// collides with and slides along it; there is no other collision response: the game turns its bodies itself.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -195,9 +195,22 @@ namespace UnityEngine
             foreach (var body in s_Bodies.ToArray())
             {
                 if (!body.IsLive || body.bodyType == RigidbodyType2D.Static || body.velocity == Vector2.zero) continue;
+                var start = body.position;
                 var move = body.velocity * deltaTime;
-                if (body.bodyType == RigidbodyType2D.Dynamic) move *= SweepFraction(body, move, colliders, bodies);
-                body.position += move;
+                var normal = Vector2.zero;
+                var fraction = body.bodyType == RigidbodyType2D.Dynamic ? SweepFraction(body, move, colliders, bodies, out normal) : 1f;
+                if (fraction < 1f)
+                {
+                    // Stopped at a collider, the body slides along it for the rest of the move, as the contact
+                    // takes away the part of the move that goes into the collider.
+                    var rest = move * (1f - fraction);
+                    rest -= normal * Mathf.Min(0f, Vector2.Dot(rest, normal));
+                    move *= fraction;
+                    body.position = start + move;
+                    if (rest.sqrMagnitude > 0f) move += rest * SweepFraction(body, rest, colliders, bodies, out _);
+                }
+
+                body.position = start + move;
                 moves[body] = move;
             }
 
@@ -252,10 +265,12 @@ namespace UnityEngine
 
         /// <summary>
         /// How much of its move a dynamic body makes before one of its circle colliders touches a collider it
-        /// collides with. A collider it already overlaps does not hold it back.
+        /// collides with, and the normal of that collider where it is touched. A collider it already overlaps
+        /// does not hold it back.
         /// </summary>
-        private static float SweepFraction(Rigidbody2D body, Vector2 move, List<Collider2D> colliders, Rigidbody2D[] bodies)
+        private static float SweepFraction(Rigidbody2D body, Vector2 move, List<Collider2D> colliders, Rigidbody2D[] bodies, out Vector2 normal)
         {
+            normal = Vector2.zero;
             var length = move.magnitude;
             var dir = move / length;
             var allowed = length;
@@ -270,7 +285,9 @@ namespace UnityEngine
                     if (bodies[j] == body || other.isTrigger || !Collide(body, bodies[j]) || Ignored(own, other)) continue;
                     var shape = other.WorldShape;
                     if (shape.CircleSeparation(circle.Center, circle.Radius, out _, out _) < -Shape2D.Tolerance) continue;
-                    if (shape.CircleCast(circle.Center, circle.Radius, dir, allowed, out var d, out _, out _)) allowed = d;
+                    if (!shape.CircleCast(circle.Center, circle.Radius, dir, allowed, out var d, out _, out _)) continue;
+                    allowed = d;
+                    shape.CircleSeparation(circle.Center + dir * d, circle.Radius, out normal, out _);
                 }
             }
 

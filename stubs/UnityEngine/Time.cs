@@ -19,6 +19,12 @@ namespace UnityEngine
 
         public static int frameCount { get; private set; }
 
+        internal static void Reset()
+        {
+            time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f;
+            timeScale = 1f;
+        }
+
         internal static void Advance(float unscaled)
         {
             frameCount++;

@@ -235,11 +235,12 @@ namespace ImmortalSword.Tests
         public void ThousandSwordPlaysItsTweensInTurnEachTimeItIsPlayed()
         {
             StartBattle();
-            // A rune prefab: three swords falling from y 8 to 0 in 0.3 s, 0.2 s apart; the effect lasts 2 s.
+            // A rune prefab: three swords falling from y 8 to 0 in 0.3 s, 0.22 s apart (each starts on the
+            // next 0.05 s frame: 0.25 s apart); the effect lasts 2 s.
             var prefab = EngineLoop.NewAsset("thousand_sword");
             var effect = prefab.AddComponent<ThousandSword>();
             SetSerialized(effect, "duration", 2f);
-            SetSerialized(effect, "playInterval", 0.2f);
+            SetSerialized(effect, "playInterval", 0.22f);
             var swords = new TweenPrefab[3];
             for (var i = 0; i < swords.Length; i++)
             {
@@ -262,12 +263,12 @@ namespace ImmortalSword.Tests
             EngineLoop.Run(0.1f, 0.05f);
             Assert.Equal(new[] { 8f * 2f / 3f, -1f, -1f }, heights(played), new FloatEq());
             EngineLoop.Run(0.2f, 0.05f);
-            Assert.Equal(new[] { 0f, 8f * 2f / 3f, -1f }, heights(played), new FloatEq());
-            EngineLoop.Run(0.4f, 0.05f);
+            Assert.Equal(new[] { 0f, 8f * 5f / 6f, -1f }, heights(played), new FloatEq());
+            EngineLoop.Run(0.5f, 0.05f);
             Assert.Equal(new[] { 0f, 0f, 0f }, heights(played), new FloatEq());
 
             // Past its duration it goes back to the pool; played again, it starts over.
-            EngineLoop.Run(1.5f, 0.05f);
+            EngineLoop.Run(1.4f, 0.05f);
             SelmeTix.Media.Effect.PlayOnParent(prefab, BattleSystem.EffectLayer);
             Assert.Equal(BattleSystem.EffectLayer, played.parent);
             Assert.Equal(new[] { 8f, -1f, -1f }, heights(played), new FloatEq());

@@ -6,7 +6,10 @@ namespace UnityEngine
     public static class Random
     {
         // Fixed default seed so that runs repeat.
-        private static System.Random s_Rng = new System.Random(12345);
+        private const int DefaultSeed = 12345;
+        private static System.Random s_Rng = new System.Random(DefaultSeed);
+
+        internal static void Reset() => InitState(DefaultSeed);
 
         public static void InitState(int seed) { s_Rng = new System.Random(seed); }
 
