@@ -2,7 +2,8 @@
 // colliders of active scene objects. Queries (CircleCast, OverlapCircle and their forms) answer as Unity
 // does; the physics step (run by EngineLoop after FixedUpdate) moves each body by its velocity and sends
 // OnCollisionEnter2D and OnTriggerEnter2D when two colliders start touching. A dynamic body stops at what it
-// collides with and slides along it; there is no other collision response: the game turns its bodies itself.
+// collides with, touches it in that step and slides along it; there is no other collision response: the game
+// turns its bodies itself.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -191,18 +192,21 @@ namespace UnityEngine
             }
 
             var moves = new Dictionary<Rigidbody2D, Vector2>();
+            var stops = new Dictionary<(int, int), (Collider2D own, Vector2 normal, Vector2 point)>();
             s_Bodies.RemoveAll(b => b.m_Destroyed);
             foreach (var body in s_Bodies.ToArray())
             {
                 if (!body.IsLive || body.bodyType == RigidbodyType2D.Static || body.velocity == Vector2.zero) continue;
                 var start = body.position;
                 var move = body.velocity * deltaTime;
-                var normal = Vector2.zero;
-                var fraction = body.bodyType == RigidbodyType2D.Dynamic ? SweepFraction(body, move, colliders, bodies, out normal) : 1f;
+                var stop = default((Collider2D own, Collider2D other, Vector2 normal, Vector2 point));
+                var fraction = body.bodyType == RigidbodyType2D.Dynamic ? SweepFraction(body, move, colliders, bodies, out stop) : 1f;
                 if (fraction < 1f)
                 {
-                    // Stopped at a collider, the body slides along it for the rest of the move, as the contact
-                    // takes away the part of the move that goes into the collider.
+                    // Stopped at a collider, the body touches it in this step, and slides along it for the rest of
+                    // the move, as the contact takes away the part of the move that goes into the collider.
+                    var normal = stop.normal;
+                    stops[Key(stop.own, stop.other)] = (stop.own, normal, stop.point);
                     var rest = move * (1f - fraction);
                     rest -= normal * Mathf.Min(0f, Vector2.Dot(rest, normal));
                     move *= fraction;
@@ -234,8 +238,14 @@ namespace UnityEngine
                         touches = SweptThrough(shapes[i], bodyA, shapes[j], moves) || SweptThrough(shapes[j], bodyB, shapes[i], moves);
                     }
 
-                    if (!touches) continue;
                     var key = Key(a, b);
+                    if (!touches && stops.TryGetValue(key, out var stop))
+                    {
+                        (touches, separation, point) = (true, 0f, stop.point);
+                        normal = stop.own == a ? stop.normal : -stop.normal;
+                    }
+
+                    if (!touches) continue;
                     touching.Add(key);
                     if (!s_Touching.Contains(key)) began.Add((a, b, normal, point, separation));
                 }
@@ -265,12 +275,13 @@ namespace UnityEngine
 
         /// <summary>
         /// How much of its move a dynamic body makes before one of its circle colliders touches a collider it
-        /// collides with, and the normal of that collider where it is touched. A collider it already overlaps
-        /// does not hold it back.
+        /// collides with, and where: the two colliders, the normal of the one touched and the point. A collider
+        /// it already overlaps does not hold it back.
         /// </summary>
-        private static float SweepFraction(Rigidbody2D body, Vector2 move, List<Collider2D> colliders, Rigidbody2D[] bodies, out Vector2 normal)
+        private static float SweepFraction(Rigidbody2D body, Vector2 move, List<Collider2D> colliders, Rigidbody2D[] bodies,
+            out (Collider2D own, Collider2D other, Vector2 normal, Vector2 point) stop)
         {
-            normal = Vector2.zero;
+            stop = default;
             var length = move.magnitude;
             var dir = move / length;
             var allowed = length;
@@ -285,9 +296,10 @@ namespace UnityEngine
                     if (bodies[j] == body || other.isTrigger || !Collide(body, bodies[j]) || Ignored(own, other)) continue;
                     var shape = other.WorldShape;
                     if (shape.CircleSeparation(circle.Center, circle.Radius, out _, out _) < -Shape2D.Tolerance) continue;
-                    if (!shape.CircleCast(circle.Center, circle.Radius, dir, allowed, out var d, out _, out _)) continue;
+                    if (!shape.CircleCast(circle.Center, circle.Radius, dir, allowed, out var d, out _, out var point)) continue;
                     allowed = d;
-                    shape.CircleSeparation(circle.Center + dir * d, circle.Radius, out normal, out _);
+                    shape.CircleSeparation(circle.Center + dir * d, circle.Radius, out var normal, out _);
+                    stop = (own, other, normal, point);
                 }
             }
 

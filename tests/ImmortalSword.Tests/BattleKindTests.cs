@@ -4,13 +4,14 @@ using System.Linq;
 using ImmortalSword.Battle;
 using ImmortalSword.Battle.Enemy;
 using ImmortalSword.Battle.Enemy.Reorder;
+using ImmortalSword.Battle.Player;
 using UnityEngine;
 using Xunit;
 
 namespace ImmortalSword.Tests
 {
     /// <summary>
-    /// Monster features, props, buffs and runes in the host's battle scene, on a stage of the test's
+    /// Monster features, props, buffs, runes and the sword's flight in the host's battle scene, on a stage of the test's
     /// own lines (Lua spawns them all at the start through LuaBattle.SpawnNewLine). Line 0 has five
     /// cells, the middle one straight above the hero; line 1 has six.
     /// </summary>
@@ -113,6 +114,41 @@ namespace ImmortalSword.Tests
             Assert.Equal(1, Calls("OnAddSword"));
             Assert.Equal(6, immortal.AllSwords.Count);
             Assert.DoesNotContain(Units(), u => u is PropUnit);
+        }
+
+        /// <summary>Throws the volley angle degrees from straight up (positive left) and runs until the first sword flies under physics.</summary>
+        private static Sword Throw(float angle)
+        {
+            var rad = angle * Mathf.Deg2Rad;
+            var aim = Screen(BattleSystem.Immortal.EmitPoint + new Vector3(-Mathf.Sin(rad), Mathf.Cos(rad), 0f) * 3f);
+            for (var i = 0; i < 30; i++)
+            {
+                InputStandIn.Touch(aim);
+                EngineLoop.Frame(FrameTime);
+            }
+
+            InputStandIn.Release();
+            var sword = BattleSystem.Immortal.AllSwords[0];
+            Assert.True(RunUntil(() => sword.State == SwordState.EmitPhysic, 3f));
+            return sword;
+        }
+
+        [Fact]
+        public void ASwordReachingAMonsterOffItsCentreHitsItAndReflects()
+        {
+            StartStage("{ {0,0},{0,0},{101,100},{0,0},{0,0},{0,0} }");
+            var sword = Throw(3f); // its tween ends 0.7 left of the monster's centre
+            for (var i = 0; i < 3; i++) EngineLoop.Frame(FrameTime);
+            Assert.Equal(new[] { 100 - sword.Damage }, Hps());
+            Assert.True(Vector2.Dot(sword.Direction, At<MonsterUnit>(0, 2).Position - sword.Position) < 0f); // away from it
+        }
+
+        [Fact]
+        public void ASwordHitsEachPropOnItsWayOutOnce()
+        {
+            StartStage("{ {101,50},{0,0},{310,0},{0,0},{101,50},{0,0} }");
+            var sword = Throw(-3f); // through the line-hit prop to the top wall
+            Assert.Equal(new[] { 50 - sword.Damage, 50 - sword.Damage }, Hps());
         }
 
         [Fact]

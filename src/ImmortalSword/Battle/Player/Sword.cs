@@ -7,9 +7,10 @@ namespace ImmortalSword.Battle.Player
 {
     /// <summary>
     /// 飞剑. Idle and ready swords circle the hero. An emitted sword tweens to the first contact
-    /// point that the aim predicted, then flies under physics: it reflects off Wall and Monster
-    /// colliders, hits monsters and props through the FightingRule, and flies back to the hero
-    /// once it reaches the Recycle layer. The Immortal is told when it is back.
+    /// point that the aim predicted, hitting the props on the way, then flies under physics: it
+    /// reflects off Wall and Monster colliders, hits monsters and props through the FightingRule,
+    /// and flies back to the hero once it reaches the Recycle layer. The Immortal is told when it
+    /// is back.
     /// </summary>
     [RequireComponent(typeof(Rigidbody2D), typeof(CircleCollider2D))]
     public class Sword : MonoBehaviour, IBuffTarget
@@ -168,6 +169,9 @@ namespace ImmortalSword.Battle.Player
             SetDirection(direction);
             ClearTrails();
 
+            // Carried by the tween, the body meets the props on the way (see OnTriggerEnter2D).
+            _body.isKinematic = true;
+            _body.simulated = true;
             _emitStart = start;
             _emitEnd = new Vector3(hitPoint.x, hitPoint.y, start.z);
             _scaleTween.Play();
@@ -216,6 +220,7 @@ namespace ImmortalSword.Battle.Player
         private void StartPhysics()
         {
             _state = SwordState.EmitPhysic;
+            _body.isKinematic = false;
             _body.simulated = true;
             _body.velocity = _direction * _config.emitSpeed;
         }
@@ -245,11 +250,13 @@ namespace ImmortalSword.Battle.Player
         }
 
         /// <summary>
-        /// Trigger colliders (props, translucent monsters) are passed through.
+        /// Trigger colliders (props, translucent monsters) are passed through. On the emit tween only the
+        /// props count: the tween ends at the first wall or monster.
         /// </summary>
         private void OnTriggerEnter2D(Collider2D other)
         {
-            if (_state != SwordState.EmitPhysic)
+            if (_state != SwordState.EmitPhysic
+                && (_state != SwordState.EmitTween || other.gameObject.layer != CustomLayer.Prop))
                 return;
 
             OnContact(other, _trans.position, Vector2.zero);
