@@ -18,13 +18,15 @@ namespace Host
         {
             BattleScene.ApplyProjectSettings();
 
-            // The boot scene: one object with the GameLaunch script, which brings up the Lua side.
+            // The boot scene: one object with the GameLaunch script, which brings up the device bridge and the Lua side.
             new GameObject("GameLaunch").AddComponent<GameLaunch>();
             EngineLoop.Run(1f, FrameTime);
 
             // The battle scene: its Initializer hands over to the Lua side, which starts the battle.
             BattleScene.AddAssets();
             EngineLoop.LoadScene("Battle", BattleScene.Build);
+            Debug.Log($"[Host] the device bridge NativeApi {(GameObject.Find("NativeApi") ? "is kept" : "is missing")} in the battle " +
+                      $"scene; the device got: {string.Join(", ", AndroidStandIn.Calls)}");
 
             var player = new Player();
             var board = new BoardWatcher();

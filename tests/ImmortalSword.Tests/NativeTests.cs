@@ -16,6 +16,22 @@ namespace ImmortalSword.Tests
             AndroidStandIn.Calls.Where(c => c.Target == "currentActivity").Select(c => c.ToString()).ToArray();
 
         [Fact]
+        public void TheBootBringsUpTheBridgeThatAnswersLuaAcrossScenes()
+        {
+            new GameObject("GameLaunch").AddComponent<GameLaunch>();
+            EngineLoop.Frame();
+            Assert.Equal(new[] { "currentActivity.ReadySdk()", "currentActivity.UnityLaunchOver()" }, ActivityCalls());
+            EngineLoop.LoadScene("Next", () => { });
+            Assert.NotNull(GameObject.Find("NativeApi"));
+            Env.DoString(@"
+                DownloadLog = {}
+                CS.Native.NativeApi.StartDownloadGame('https://example.com/game.apk', function() DownloadLog[#DownloadLog + 1] = 'done' end,
+                    nil, function(p) DownloadLog[#DownloadLog + 1] = p end)");
+            EngineLoop.Run(0.2f);
+            Assert.Equal("25 50 75 100 done", Env.DoString("return table.concat(DownloadLog, ' ')")[0]);
+        }
+
+        [Fact]
         public void EachCallReachesTheActivityWithItsArguments()
         {
             Assert.Equal("NativeApi", NativeApi.Instance.name);
