@@ -100,15 +100,7 @@ namespace ImmortalSword.Tests
             Record("OnAddSword");
             var immortal = BattleSystem.Immortal;
             Assert.Equal(5, immortal.AllSwords.Count);
-            // Aim straight up, through the prop, and let go.
-            var aim = Screen(immortal.EmitPoint + Vector3.up * 3f);
-            for (var i = 0; i < 30; i++)
-            {
-                InputStandIn.Touch(aim);
-                EngineLoop.Frame(FrameTime);
-            }
-
-            InputStandIn.Release();
+            Throw(0f); // straight up, through the prop
             Assert.True(RunUntil(() => Calls("OnAddSword") > 0, 5f));
             Assert.True(RunUntil(AimReady, 20f));
             Assert.Equal(1, Calls("OnAddSword"));
@@ -119,14 +111,7 @@ namespace ImmortalSword.Tests
         /// <summary>Throws the volley angle degrees from straight up (positive left) and runs until the first sword flies under physics.</summary>
         private static Sword Throw(float angle)
         {
-            var rad = angle * Mathf.Deg2Rad;
-            var aim = Screen(BattleSystem.Immortal.EmitPoint + new Vector3(-Mathf.Sin(rad), Mathf.Cos(rad), 0f) * 3f);
-            for (var i = 0; i < 30; i++)
-            {
-                InputStandIn.Touch(aim);
-                EngineLoop.Frame(FrameTime);
-            }
-
+            Hold(angle, 30);
             InputStandIn.Release();
             var sword = BattleSystem.Immortal.AllSwords[0];
             Assert.True(RunUntil(() => sword.State == SwordState.EmitPhysic, 3f));

@@ -34,6 +34,15 @@ namespace ImmortalSword.Tests
             return done();
         }
 
+        /// <summary>A finger held for some frames reach units from the emit point, angle degrees from up (positive left).</summary>
+        protected static void Hold(float angle, int frames = 1, float reach = 3f)
+        {
+            var rad = angle * Mathf.Deg2Rad;
+            var world = BattleSystem.Immortal.EmitPoint + new Vector3(-Mathf.Sin(rad), Mathf.Cos(rad), 0f) * reach;
+            InputStandIn.Touch(Camera.main.WorldToScreenPoint(world));
+            EngineLoop.Run(frames * FrameTime, FrameTime);
+        }
+
         protected static bool AimReady()
         {
             var controller = BattleSystem.Controller;
