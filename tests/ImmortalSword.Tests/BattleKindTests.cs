@@ -137,6 +137,19 @@ namespace ImmortalSword.Tests
         }
 
         [Fact]
+        public void ADevourerTakesNoMoreSmallerNeighboursThanItsLimitEveryThirdRound()
+        {
+            // 217 is big and devours value_1 = 1 smaller neighbour every 3 rounds.
+            StartStage("{ {101,20},{217,30},{0,0},{101,20},{0,0},{0,0} }");
+            MonsterRound();
+            MonsterRound();
+            Assert.Equal(3, Units().Count);
+            MonsterRound();
+            EngineLoop.Run(1f, FrameTime);
+            Assert.Equal(new uint[] { 101, 217 }, Units().Select(u => u.CommonId).OrderBy(id => id));
+        }
+
+        [Fact]
         public void AFirePropBurnsItsNeighboursForItsRoundsThenTheBurnGoes()
         {
             StartStage("{ {0,0},{101,50},{333,0},{101,50},{0,0},{0,0} }");

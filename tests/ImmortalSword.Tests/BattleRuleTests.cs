@@ -241,6 +241,7 @@ public class BorderTests : SceneTest
         border.SetType(BorderType.Shield);
         Assert.All(Around, a => Assert.Equal(HitResult.Blocked, Rig.Hit(border, a)));
         Assert.Equal(HitResult.Blocked, border.BeHit());
+        Assert.True(Rig.Shown(border, "sprShield"));
     }
 
     [Fact]

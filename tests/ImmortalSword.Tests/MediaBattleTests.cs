@@ -142,6 +142,19 @@ namespace ImmortalSword.Tests
             Assert.Equal("autumn", season.foreSeasonRenderer.sprite.name);
             Assert.Equal("summer", season.backSeasonRenderer.sprite.name);
             Assert.Contains(Effects(), t => t.name == "fx_season_autumn(Clone)" && t.GetComponent<ParticleSystem>().isEmitting);
+
+            // Switched off, the playing effect stops; switched on again, it plays.
+            try
+            {
+                season.DisableSeasonEffect();
+                Assert.DoesNotContain(Effects(), t => t.GetComponent<ParticleSystem>().isEmitting);
+                SeasonController.SetSeasonEffectEnable(true);
+                Assert.Contains(Effects(), t => t.name == "fx_season_autumn(Clone)" && t.GetComponent<ParticleSystem>().isEmitting);
+            }
+            finally
+            {
+                SeasonController.SetSeasonEffectEnable(true);
+            }
         }
 
         [Fact]

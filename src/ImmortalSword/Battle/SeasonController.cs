@@ -298,6 +298,8 @@ namespace ImmortalSword.Battle
         /// </summary>
         public void DisableSeasonEffect()
         {
+            if(IsEffectPlaying)
+                StopSeasonEffect();
             _seasonEffectEnable = false;
         }
 

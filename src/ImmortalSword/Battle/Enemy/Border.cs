@@ -105,7 +105,7 @@ namespace ImmortalSword.Battle.Enemy
 
         private void UpdateShieldBorder()
         {
-            var active = _borderType == BorderType.BrokenShield;
+            var active = _borderType == BorderType.Shield || _borderType == BorderType.BrokenShield;
             sprShield.gameObject.SetActive(active);
         }
 

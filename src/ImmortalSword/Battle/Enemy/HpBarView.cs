@@ -23,8 +23,9 @@ namespace ImmortalSword.Battle.Enemy
             if (_maxWidth <= 0)
                 GetSizeInfo();
 
-            // Width scales with hp: 100 wide at 30 of 60 hp gives 50. MaxHp must not be zero.
-            _size.x = _maxWidth * Hp / MaxHp;
+            // Width scales with hp: 100 wide at 30 of 60 hp gives 50. A zero or negative max hp
+            // (the hidden view) gives no width.
+            _size.x = MaxHp > 0 ? _maxWidth * Hp / MaxHp : 0;
             hpBar.size = _size;
         }
 

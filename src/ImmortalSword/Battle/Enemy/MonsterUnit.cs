@@ -217,7 +217,11 @@ namespace ImmortalSword.Battle.Enemy {
             }
 
             if (_hpHideTween.IsPlaying) {
-                _hpHideTween.Interrupt(true);
+                _hpHideTween.Interrupt(false);
+            }
+
+            if (_beDevourTween.IsPlaying) {
+                _beDevourTween.Interrupt(false);
             }
             
             // Clear The Border

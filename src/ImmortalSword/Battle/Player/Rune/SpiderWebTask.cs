@@ -32,6 +32,7 @@ namespace ImmortalSword.Battle.Player.Rune
 
         protected override void OnRelease()
         {
+            FightingRule.OnHitDamage -= OnHitDamage;
             foreach (var item in _webMap)
             {
                 Effect.Stop(item.Value.Effect);

@@ -32,7 +32,8 @@ namespace ImmortalSword.Battle.Player.Rune
         private IEnumerator AttackRoutine()
         {
             PlayEffect();
-            yield return Wait(Entity.DamageDelay);
+            // A wait of its own: a second combo may start another rain while this one waits.
+            yield return new YieldWaitSeconds(Entity.DamageDelay, false);
             Legion.GetAllMonster(_list);
 
             // Damage is computed after the wait, from the entity's sword and not from the sword
