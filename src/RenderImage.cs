@@ -721,8 +721,8 @@ public class RenderImage
         Timers.inst.AddUpdate(Render);
         _camera.gameObject.SetActive(true);
 
-        // Every stored sword gets alpha 0.3, with tint 1 where SwordIsUnlock is set and 0
-        // otherwise. OnRemoveFromStage resets them to tint 0, alpha 1.
+        // As after loading, an unlocked sword gets tint 1 and alpha 1, the others tint 0 and
+        // alpha 0.3. OnRemoveFromStage resets them to tint 0, alpha 1.
         for (int i = 0; i < 6; i++)
         {
             if (Swordmaterial[i] != null)
@@ -730,7 +730,7 @@ public class RenderImage
                 if (SwordIsUnlock[i])
                 {
                     Swordmaterial[i].SetFloat("_OpenTint", 1f);
-                    Swordmaterial[i].SetFloat("_AlphaScale", 0.3f);
+                    Swordmaterial[i].SetFloat("_AlphaScale", 1f);
                 }
                 else
                 {

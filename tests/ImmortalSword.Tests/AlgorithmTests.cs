@@ -115,6 +115,8 @@ namespace ImmortalSword.Tests
             Assert.Equal(new[] { "a", "b", "c" }, Walk(link));
             Assert.Equal(3, link.Count);
             Assert.Equal("c", link.Last.Value);
+            Assert.Equal(("a", "b"), (link.Get(1).Prev.Value, link.Last.Prev.Value));
+            Assert.Null(link.First.Prev);
             Assert.Equal("b", link.Get(1).Value);
             Assert.Null(link.Get(9));
         }
@@ -139,6 +141,12 @@ namespace ImmortalSword.Tests
             link.Remove(1);
             Assert.Equal(0, link.Count);
             Assert.Null(link.First);
+            // A node taken before Clear no longer belongs to the list.
+            link = MakeLink((5, "e", false));
+            var stale = link.Get(5);
+            link.Clear();
+            link.Remove(ref stale);
+            Assert.Equal(0, link.Count);
         }
 
         [Fact]

@@ -225,6 +225,54 @@ namespace ImmortalSword.Tests
         }
 
         [Fact]
+        public void AnIdEffectPreheatedWhileLoadingPlaysInTheWorldAndStopAllEndsTheLoopingOnes()
+        {
+            StartBattle();
+            var log = XLuaTests.CaptureConsole(() =>
+            {
+                ImmortalSword.Media.Effect.Preheat(1007, 1);
+                ImmortalSword.Media.Effect.Preheat(1007, 1); // while the first load runs
+                ImmortalSword.Media.Effect.PlayOnWorld(1007, new Vector3(1f, 2f, 0f));
+                EngineLoop.Run(0.1f);
+            });
+            Assert.DoesNotContain("Exception", log);
+            var played = Object.FindObjectsOfType<ParticleSystem>().Single(p => p.name == "fx_x_light_hit(Clone)" && p.gameObject.activeInHierarchy);
+            Assert.Equal((null, new Vector3(1f, 2f, 0f)), (played.transform.parent, played.transform.position));
+
+            // The season's effect loops.
+            ImmortalSword.Media.Effect.StopAll();
+            Assert.Empty(Effects());
+            Assert.False(played.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void ALinkerUnderARotatedSourcePointsAtItsDestination()
+        {
+            StartBattle();
+            var src = new GameObject("Source").transform;
+            src.rotation = Quaternion.Euler(0f, 0f, 90f);
+            var dest = new GameObject("Dest").transform;
+            dest.position = new Vector3(3f, 0f, 0f);
+            // Under the source, as EffectUtils.PlayLinker takes it from its pool (whose template is static, so
+            // gone with an earlier test's scene).
+            var linker = new GameObject("EffectLinker").AddComponent<ImmortalSword.Media.EffectLinker>();
+            linker.transform.SetParent(src, false);
+            linker.Initial(1001, src, dest);
+            EngineLoop.Frame(FrameTime);
+            Assert.True(Vector3.Distance(Vector3.right, linker.transform.forward) < 1e-4f);
+            Assert.Equal(3f, linker.transform.localScale.z, 4);
+        }
+
+        [Fact]
+        public void AChainHitPlaysItsSound()
+        {
+            StartBattle();
+            ImmortalSword.Media.AudioUtils.PlayChainHit();
+            EngineLoop.Run(0.1f);
+            Assert.True(Object.FindObjectOfType<ImmortalSword.Media.Audio>().GetComponents<AudioSource>()[2].isPlaying);
+        }
+
+        [Fact]
         public void TheFieldIsFittedToTheScreen()
         {
             StartBattle();

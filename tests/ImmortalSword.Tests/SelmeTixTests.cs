@@ -437,8 +437,10 @@ namespace ImmortalSword.Tests
             Assert.Equal(1, parent.childCount);
             Effect.StopAll();
             Assert.Equal(0, parent.childCount);
+            Effect.PlayOnParent(loop, parent); // still playing there when the caches go
             Effect.Clear();
             EngineLoop.Frame();
+            Assert.Equal(0, parent.childCount);
             Assert.True(particle == null);
         }
     }

@@ -90,7 +90,8 @@ namespace ImmortalSword.LuaApi
             
             var rt = dp.paintingGraphics.texture.nativeTexture as RenderTexture;
             dp.LeavePaintingMode(_requestorId);
-            _requestorId *= 2;
+            // Each save takes the next bit, from 2048 up to 2^30, then starts again at 2048.
+            _requestorId = _requestorId < 1 << 30 ? _requestorId * 2 : 2048;
              
             var previous = RenderTexture.active;
             RenderTexture.active = rt;
@@ -99,6 +100,7 @@ namespace ImmortalSword.LuaApi
             textTexture.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
             RenderTexture.active = previous;
             var pngData = textTexture.EncodeToPNG();
+            UnityEngine.Object.Destroy(textTexture);
             
             // 保存图片到手机
             var path = Application.persistentDataPath;

@@ -253,9 +253,10 @@ namespace ImmortalSword.Media
         /// </summary>
         private IEnumerator LoadAndPlayVoice(uint id)
         {
-            _loadingMap.Add(id);
-
             var assetPath = Data.Repository.Sound.Get(id);
+            if (assetPath == null) yield break;
+
+            _loadingMap.Add(id);
 
             var result = Asset.Loader.LoadSound(assetPath);
             yield return result;
@@ -286,9 +287,10 @@ namespace ImmortalSword.Media
 
         private IEnumerator LoadAndPlayMusic(uint id)
         {
-            _loadingMap.Add(id);
-
             var assetPath = Data.Repository.Sound.Get(id);
+            if (assetPath == null) yield break;
+
+            _loadingMap.Add(id);
 
             var result = Asset.Loader.LoadMusic(assetPath);
             yield return result;

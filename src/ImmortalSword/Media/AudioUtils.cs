@@ -132,7 +132,7 @@ namespace ImmortalSword.Media
 
         public static void PlayChainHit()
         {
-            Audio.PlaySound(0, SoundLayer.Battle);
+            Audio.PlaySound(67, SoundLayer.Battle);
         }
 
         public static void PlayFatalHit()

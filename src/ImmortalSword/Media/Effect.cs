@@ -193,8 +193,8 @@ namespace ImmortalSword.Media
             // the effect after the swap.
             entity.Id = takeEntity.Id;
 
-            if (takeEntity.Parent != null)
-                entity.SetParent(takeEntity.Parent);
+            // No parent is a world play: the pooled instance leaves the inactive cache root.
+            entity.SetParent(takeEntity.Parent);
 
             if (takeEntity.IsLocal)
                 entity.SetLocalPose(ref takeEntity.Pos, ref takeEntity.Rot, ref takeEntity.Sca);
@@ -215,8 +215,8 @@ namespace ImmortalSword.Media
         }
 
         /// <summary>
-        /// When the asset is still unknown a load starts that preheats on finish; a second call
-        /// during that load starts another load for the same id.
+        /// When the asset is still unknown a load starts that preheats on finish; a call during a
+        /// load of the same id starts no second one.
         /// </summary>
         public void PreheatInternal(uint id, int amount)
         {
@@ -226,6 +226,9 @@ namespace ImmortalSword.Media
                 cache.Preheat(amount);
                 return;
             }
+
+            if (_loadingHash.Contains(id))
+                return;
 
             Timer.SetCoroutine(LoadAndCache(id, amount));
         }
@@ -317,9 +320,10 @@ namespace ImmortalSword.Media
 
         private void StopAllInternal()
         {
-            // Stops everything by expiring every monitored id, so only effects registered with the
-            // monitor are stopped.
+            // Expires every monitored id, then stops the looping effects, which have no timeout.
             _monitor.ForceAllTimeout();
+            foreach (var entity in new List<IEntity>(_entityMap.Values))
+                RecycleEntity(entity);
         }
 
         /// <summary>
@@ -338,11 +342,13 @@ namespace ImmortalSword.Media
         }
 
         /// <summary>
-        /// Drops every pool and live entity, then destroys all pooled objects parented under this
-        /// transform; ids handed out earlier become unknown.
+        /// Destroys every live effect, drops every pool and live entity, then destroys all pooled
+        /// objects parented under this transform; ids handed out earlier become unknown.
         /// </summary>
         private void ClearInternal()
         {
+            foreach (var entity in _entityMap.Values)
+                (entity as Entity)?.DestroyObject();
             _cacheMap.Clear();
             _entityMap.Clear();
             _monitor.Clear();
@@ -518,6 +524,15 @@ namespace ImmortalSword.Media
                 _cache.Recycle(this);
             }
 
+            /// <summary>
+            /// An instance that went down with its parent's scene is already gone.
+            /// </summary>
+            public void DestroyObject()
+            {
+                if (_trans)
+                    Destroy(_trans.gameObject);
+            }
+
             #endregion
         }
 
@@ -590,8 +605,15 @@ namespace ImmortalSword.Media
             }
 
             /// <summary>
-            /// Only a recycle the base pool accepts moves the object back under the cache root;
-            /// beyond MaxSize of 256 it is left where it is.
+            /// Beyond MaxSize of 256 the pool keeps no more: the object is destroyed.
+            /// </summary>
+            protected override void DestroyInstance(Entity entity)
+            {
+                entity.DestroyObject();
+            }
+
+            /// <summary>
+            /// Only a recycle the base pool accepts moves the object back under the cache root.
             /// </summary>
             public override bool Recycle(Entity entity)
             {

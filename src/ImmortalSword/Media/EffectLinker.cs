@@ -42,7 +42,8 @@ namespace ImmortalSword.Media
             var vec = _tranDest.position - _tranSrc.position;
             var lPos = _tranSrc.InverseTransformVector(vec);
             
-            _tranThis.rotation = Quaternion.LookRotation(lPos, Vector3.back);
+            // The linker sits under the source, so the source-local direction is its local rotation.
+            _tranThis.localRotation = Quaternion.LookRotation(lPos, Vector3.back);
             _tranThis.localScale = new Vector3(1f, 1f,  vec.magnitude);
         }
     }

@@ -154,6 +154,8 @@ namespace SelmeTix.Algorithm
                 var current = node;
                 node = node.Next as LinkedNode;
                 _nodePool.Recycle(current);
+                // As in RemoveNode: a node handed out before Clear no longer claims this list.
+                current.Release();
             }
 
             _head = null;
@@ -187,7 +189,8 @@ namespace SelmeTix.Algorithm
             {
                 get
                 {
-                    if (prev == null || prev == list._head) return null;
+                    // The head has no predecessor, so a Last/Prev walk ends after the head.
+                    if (prev == null || this == list._head) return null;
                     return prev;
                 }
             }

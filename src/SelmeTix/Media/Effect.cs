@@ -200,6 +200,12 @@ namespace SelmeTix.Media
 
         private void ClearInternal()
         {
+            // Live effects are destroyed too, wherever they play.
+            foreach (var entity in _entityMap.Values)
+            {
+                entity.DestroyObject();
+            }
+
             _cacheMap.Clear();
             _entityMap.Clear();
             // The monitor is emptied so no later timeout recycles into the dropped caches.
@@ -296,6 +302,17 @@ namespace SelmeTix.Media
                 // pool root.
                 _cache.Recycle(this);
             }
+
+            /// <summary>
+            /// An instance that went down with its parent's scene is already gone.
+            /// </summary>
+            public void DestroyObject()
+            {
+                if (_trans)
+                {
+                    Destroy(_trans.gameObject);
+                }
+            }
         }
 
         #endregion
@@ -364,6 +381,14 @@ namespace SelmeTix.Media
                 // Created with no parent. The caller sets the parent right after Get.
                 var trans = Instantiate(_prefab);
                 return new Entity(this, trans, _info);
+            }
+
+            /// <summary>
+            /// Past the 256 idle instances the pool keeps, the instance is destroyed.
+            /// </summary>
+            protected override void DestroyInstance(Entity entity)
+            {
+                entity.DestroyObject();
             }
 
             public override bool Recycle(Entity entity)
