@@ -317,7 +317,7 @@ namespace ImmortalSword.Battle.Enemy {
             }
 
             if (!emptyLeft) {
-                return frontLnAbsCol0 + 1;;
+                return frontLnAbsCol0 + 1;
             }
             
             return frontLnAbsCol0;

@@ -185,7 +185,7 @@ namespace ImmortalSword.Battle.Enemy {
             // Revert to default material.
             sprIcon.sharedMaterial = _defaultMat;
 
-            // Revet the hp bar's scale.
+            // Revert the hp bar's scale.
             hpNode.localScale = _hpOriginScale;
             
             // Clear Buffs

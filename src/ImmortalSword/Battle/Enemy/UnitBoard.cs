@@ -340,11 +340,11 @@ namespace ImmortalSword.Battle.Enemy
             {
                 int ln = l - i;
                 int col = c + ((i + (1 - odevity)) >> 1) - 1;
-                var _odevity = LineOdevity(ln);
+                var odevity1 = LineOdevity(ln);
                 for (int j = 0; j < 3; j++)
                 {
                     int ln1 = ln + j;
-                    int col1 = col + ((j + (1 - _odevity)) >> 1);
+                    int col1 = col + ((j + (1 - odevity1)) >> 1);
                     var cMax = MaxColumn(ln1);
                     if (col1 < 0 || col1 >= cMax) continue;
                     if (ln1 == l && col1 == c) continue;

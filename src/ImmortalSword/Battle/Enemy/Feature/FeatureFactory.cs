@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using ImmortalSword.Battle;
-using ImmortalSword.Battle.Enemy.Feature;
 using ImmortalSword.Data;
 using SelmeTix.Algorithm;
 
@@ -18,18 +16,18 @@ namespace ImmortalSword.Battle.Enemy.Feature
             // on that match.
             _poolMap = new Dictionary<int, IGenericPool<MonsterFeature>>
             {
-                { 21, new GenericPool<AlphaFeature, MonsterFeature>() },
-                { 24, new GenericPool<DefenseFeature, MonsterFeature>() },
-                { 17, new GenericPool<DevourFeature, MonsterFeature>() },
-                { 19, new GenericPool<DivisionFeature, MonsterFeature>() },
-                { 22, new GenericPool<RecoveryFeature, MonsterFeature>() },
-                { 20, new GenericPool<RotateFeature, MonsterFeature>() },
-                { 15, new GenericPool<TreatFeature, MonsterFeature>() },
-                { 23, new GenericPool<CriticalHitFeature, MonsterFeature>() },
-                { 18, new GenericPool<FastMoveFeature, MonsterFeature>() },
-                { 16, new GenericPool<StateSwitchFeature, MonsterFeature>() },
-                { 25, new GenericPool<BurstFeature, MonsterFeature>() },
-                { 26, new GenericPool<CycloneFeature, MonsterFeature>() },
+                { (int)FeatureType.Alpha, new GenericPool<AlphaFeature, MonsterFeature>() },
+                { (int)FeatureType.Defense, new GenericPool<DefenseFeature, MonsterFeature>() },
+                { (int)FeatureType.Devour, new GenericPool<DevourFeature, MonsterFeature>() },
+                { (int)FeatureType.Division, new GenericPool<DivisionFeature, MonsterFeature>() },
+                { (int)FeatureType.Recovery, new GenericPool<RecoveryFeature, MonsterFeature>() },
+                { (int)FeatureType.Rotate, new GenericPool<RotateFeature, MonsterFeature>() },
+                { (int)FeatureType.Treat, new GenericPool<TreatFeature, MonsterFeature>() },
+                { (int)FeatureType.CriticalHit, new GenericPool<CriticalHitFeature, MonsterFeature>() },
+                { (int)FeatureType.FastMove, new GenericPool<FastMoveFeature, MonsterFeature>() },
+                { (int)FeatureType.StateSwitch, new GenericPool<StateSwitchFeature, MonsterFeature>() },
+                { (int)FeatureType.Burst, new GenericPool<BurstFeature, MonsterFeature>() },
+                { (int)FeatureType.Cyclone, new GenericPool<CycloneFeature, MonsterFeature>() },
             };
         }
 

@@ -57,8 +57,8 @@ namespace ImmortalSword.Battle.Enemy.Feature
             }
             // The int overload of Random.Range excludes the upper bound, so any index from 0 to
             // Count-1 can be picked.
-            var col = candidates[UnityEngine.Random.Range(0, candidates.Count)];
-            this.targetUnit = (MonsterUnit)BattleSystem.MonsterLegion.GetUnit(col);
+            var collider = candidates[UnityEngine.Random.Range(0, candidates.Count)];
+            this.targetUnit = (MonsterUnit)BattleSystem.MonsterLegion.GetUnit(collider);
             this.effectId = Game.EffectPlayer.PlayTreatLine(this.MonsterUnit.transform,   this.targetUnit.Position);
             this.targetUnit.OnDead += this._onTargetDead;
         }

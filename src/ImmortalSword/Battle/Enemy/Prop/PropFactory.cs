@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ImmortalSword.Battle.Enemy.Prop;
 using ImmortalSword.Data;
 using SelmeTix.Algorithm;
 
@@ -15,17 +14,17 @@ namespace ImmortalSword.Battle.Enemy.Prop
             // Recycle looks pools up by PropType, so those values must equal these keys.
             _poolMap = new Dictionary<int, IGenericPool<BasicProp>>
             {
-                { 10, new GenericPool<LineHitProp, BasicProp>() },
-                { 11, new GenericPool<ColumnHitProp, BasicProp>() },
-                { 12, new GenericPool<RandomReflectProp, BasicProp>() },
-                { 13, new GenericPool<SplitProp, BasicProp>() },
-                { 14, new GenericPool<DevourProp, BasicProp>() },
-                { 27, new GenericPool<AddProp, BasicProp>() },
-                { 31, new GenericPool<LightningProp, BasicProp>() },
-                { 33, new GenericPool<FireProp, BasicProp>() },
-                { 32, new GenericPool<TornadoProp, BasicProp>() },
-                { 36, new GenericPool<MirrorProp, BasicProp>() },
-                { 28, new GenericPool<ReinforceProp, BasicProp>() },
+                { (int)PropType.LineHit, new GenericPool<LineHitProp, BasicProp>() },
+                { (int)PropType.ColumnHit, new GenericPool<ColumnHitProp, BasicProp>() },
+                { (int)PropType.RandomReflect, new GenericPool<RandomReflectProp, BasicProp>() },
+                { (int)PropType.Split, new GenericPool<SplitProp, BasicProp>() },
+                { (int)PropType.Devour, new GenericPool<DevourProp, BasicProp>() },
+                { (int)PropType.Add, new GenericPool<AddProp, BasicProp>() },
+                { (int)PropType.Lightning, new GenericPool<LightningProp, BasicProp>() },
+                { (int)PropType.Fire, new GenericPool<FireProp, BasicProp>() },
+                { (int)PropType.Tornado, new GenericPool<TornadoProp, BasicProp>() },
+                { (int)PropType.Mirror, new GenericPool<MirrorProp, BasicProp>() },
+                { (int)PropType.Reinforce, new GenericPool<ReinforceProp, BasicProp>() },
             };
         }
 
