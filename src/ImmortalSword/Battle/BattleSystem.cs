@@ -188,10 +188,10 @@ namespace ImmortalSword.Battle
             // legion; otherwise the round is skipped and the player turn begins again.
             if (MonsterLegion.Unfreeze())
             {
-                int next0, next1, next2, next3, next4, next5, ease;
-                MonsterLegion.TailLineInfo(out next0, out next1, out next2, out next3, out next4, out next5, out ease);
+                int tailLn, col0, col1, col2, col3, col4, col5;
+                MonsterLegion.TailLineInfo(out tailLn, out col0, out col1, out col2, out col3, out col4, out col5);
                 if (_luaProxy != null) 
-                    _luaProxy.OnNextRound(next0, next1, next2, next3, next4, next5, ease);
+                    _luaProxy.OnNextRound(tailLn, col0, col1, col2, col3, col4, col5);
                 // 下一轮
                 MonsterLegion.Advance();
             }

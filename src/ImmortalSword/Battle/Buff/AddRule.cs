@@ -45,9 +45,9 @@ namespace ImmortalSword.Battle.Buff
             _ruleMap[(int)BuffType.Shield][(int)BuffType.Burn] = AddResult.Remove;
         }
 
-        public AddResult Check(BuffType ln, BuffType col)
+        public AddResult Check(BuffType incoming, BuffType existing)
         {
-            return _ruleMap[(int) ln][(int) col];
+            return _ruleMap[(int) incoming][(int) existing];
         }
     }
 }

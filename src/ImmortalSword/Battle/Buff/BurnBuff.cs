@@ -7,7 +7,7 @@ namespace ImmortalSword.Battle.Buff
 {
     public class BurnBuff : BasicBuff
     {
-        private static readonly int Effect = Game.EffectPlayer.StringToHash("fire");
+        private static readonly int EffectHash = Game.EffectPlayer.StringToHash("fire");
         public override BuffType Type => BuffType.Burn;
 
         private float _bleedRatio;
@@ -25,7 +25,7 @@ namespace ImmortalSword.Battle.Buff
             {
                 return;
             }
-            _effect = Game.EffectPlayer.PlayRune(Effect, monster.transform);
+            _effect = Game.EffectPlayer.PlayRune(EffectHash, monster.transform);
             // A burning Alpha-feature monster loses its feature until the burn ends.
             if (monster.FeatureType == FeatureType.Alpha)
             {

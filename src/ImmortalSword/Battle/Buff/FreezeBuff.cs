@@ -5,7 +5,7 @@ namespace ImmortalSword.Battle.Buff
 {
     public class FreezeBuff : BasicBuff
     {
-        private static readonly int Effect = Game.EffectPlayer.StringToHash("frozen");
+        private static readonly int EffectHash = Game.EffectPlayer.StringToHash("frozen");
         private uint _effect;
         
         public override BuffType Type => BuffType.Freeze;
@@ -17,7 +17,7 @@ namespace ImmortalSword.Battle.Buff
                 return;
             }
 
-            _effect = Game.EffectPlayer.PlayRune(Effect, monster.transform);
+            _effect = Game.EffectPlayer.PlayRune(EffectHash, monster.transform);
             // Freeze pauses only Treat and Recovery features, and turns them back on when it ends.
             if (monster.FeatureType == FeatureType.Treat || monster.FeatureType == FeatureType.Recovery)
             {

@@ -75,7 +75,7 @@ namespace ImmortalSword.Battle.Config
 
         /// <summary>
         /// For example, a 1080×1920 screen with width 10 gives height 17.78. With 5 enemy and 3
-        /// player lines (8 lines) and minCellHeight 1.5, fieldMargin is 12. The margin is
+        /// player lines (8 lines) and minCellHeight 1.5, minFieldHeight is 12. The margin is
         /// (17.78-12)/2 = 2.89, clamped to a maxVerticalMargin of 2. With matrixColumns 10, the
         /// cell size is (1, (17.78-4)/8 = 1.72).
         /// </summary>
@@ -84,10 +84,10 @@ namespace ImmortalSword.Battle.Config
             var proportion = (float)Screen.height / Screen.width;
             var height = width * proportion;
             var lines = enemyLines + playerLines;
-            var fieldMargin = minCellHeight * lines;
+            var minFieldHeight = minCellHeight * lines;
             // The margin is never negative. On a screen too short for minCellHeight rows it
             // becomes 0, and cells shrink below minCellHeight.
-            var verticalMargin = Mathf.Clamp((height - fieldMargin) * 0.5f, 0, maxVerticalMargin);
+            var verticalMargin = Mathf.Clamp((height - minFieldHeight) * 0.5f, 0, maxVerticalMargin);
             Size = new Vector2(width, height);
             MatrixSize = new Vector2Int(matrixColumns, lines);
             // matrixColumns and the total line count must be above zero. Float division by zero

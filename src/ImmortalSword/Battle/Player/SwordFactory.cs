@@ -101,13 +101,13 @@ namespace ImmortalSword.Battle.Player
             {
                 // Lua slots are 1-based: slot i + 1 fills _extraSlots[i]. At most MaxSwordType
                 // (12) slots fit.
-                _getSwordInfo(i + 1, out var swordId, out var model2, out var damage);
+                _getSwordInfo(i + 1, out var swordId, out var extraModel, out var damage);
 
                 // Pools are cached per sword id across reloads, so only newly unlocked swords load
                 // a prefab.
                 if (!_extraCacheMap.TryGetValue(swordId, out var cache))
                 {
-                    yield return Loader.LoadSword(model2, result);
+                    yield return Loader.LoadSword(extraModel, result);
                     var pool = new PrefabPool<Sword>(_trans, result.Value, PoolMaxSize);
                     cache = new SwordCache(pool, damage);
                     _extraCacheMap.Add(swordId, cache);

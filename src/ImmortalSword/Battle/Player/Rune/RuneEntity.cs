@@ -13,11 +13,11 @@ namespace ImmortalSword.Battle.Player.Rune
     {
         private const int MaxTask = 3;
         private const float EffectTimeout = 0.5f;
-        private const int NormalMonsterLayer = 1;
+        private const int NormalMonsterMask = 1;
         /// <summary>
-        /// The layer values are bit flags: 1 | 2 = 3 selects both normal and elite monsters.
+        /// The mask values are bit flags: 1 | 2 = 3 selects both normal and elite monsters.
         /// </summary>
-        private const int EliteMonsterLayer = 2;
+        private const int EliteMonsterMask = 2;
 
         private readonly SkillData _data;
         private readonly Sword _sword;
@@ -102,13 +102,13 @@ namespace ImmortalSword.Battle.Player.Rune
 
         private void ManualSelectTarget()
         {
-            var layerMask = NormalMonsterLayer;
+            var typeMask = NormalMonsterMask;
             if (TargetType != TargetType.EnemyOneExceptBoss)
             {
-                layerMask |= EliteMonsterLayer;
+                typeMask |= EliteMonsterMask;
             }
 
-            BattleSystem.SelectMonsterUnit(layerMask, _onTargetSelected);
+            BattleSystem.SelectMonsterUnit(typeMask, _onTargetSelected);
         }
 
         /// <summary>

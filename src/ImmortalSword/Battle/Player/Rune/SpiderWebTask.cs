@@ -65,9 +65,9 @@ namespace ImmortalSword.Battle.Player.Rune
             _webMap[key] = web;
         }
 
-        private void ResetWeb(ref SpiderWeb wall, Vector2 pos)
+        private void ResetWeb(ref SpiderWeb web, Vector2 pos)
         {
-            wall.Rounds = Info.PersistRounds;
+            web.Rounds = Info.PersistRounds;
         }
 
         private SpiderWeb SpawnWeb(Vector3 pos)

@@ -48,9 +48,9 @@ namespace ImmortalSword.Battle.Player.Rune
         {
             var go = new GameObject("WindWall");
             go.transform.SetParent(_triggerRoot);
-            var col = go.AddComponent<BoxCollider2D>();
-            col.size = new Vector2(width, height);
-            col.isTrigger = true;
+            var box = go.AddComponent<BoxCollider2D>();
+            box.size = new Vector2(width, height);
+            box.isTrigger = true;
             var enter = go.AddComponent<EnterTrigger2D>();
             enter.SetLayerMask(1 << CustomLayer.Monster);
             // A kinematic body lets the trigger pick up monsters without being moved by physics.
