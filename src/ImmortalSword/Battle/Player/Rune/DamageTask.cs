@@ -22,11 +22,11 @@ namespace ImmortalSword.Battle.Player.Rune
         private void SelectTargets()
         {
             // A manually chosen target overrides the entity's target type.
-            var mTarget = Entity.ManualTarget;
-            if (mTarget != null)
+            var manualTarget = Entity.ManualTarget;
+            if (manualTarget != null)
             {
                 _targets.Clear();
-                _targets.Add(mTarget);
+                _targets.Add(manualTarget);
                 return;
             }
 
@@ -80,14 +80,12 @@ namespace ImmortalSword.Battle.Player.Rune
 
         private void PlayEffect()
         {
-            var position = GetEffectPosition();
-            Game.EffectPlayer.PlayRune(Entity.Effect, position);
+            Game.EffectPlayer.PlayRune(Entity.Effect, GetEffectPosition());
         }
 
         protected override IEnumerator MainTask()
         {
-            var args = BattleSystem.Args;
-            var triggerInterval = args.sword.runeTriggerInterval;
+            var triggerInterval = BattleSystem.Args.sword.runeTriggerInterval;
             // A TriggerTimes of 0 or less still fires once.
             var triggerTimes = System.Math.Max(Info.TriggerTimes, 1);
             for (var i = 0; i < triggerTimes; ++i)
