@@ -340,10 +340,10 @@ public class RenderImage
         {
             // Same hero and sword: replays "ShowIdle" unless "idle_2" is already playing. This
             // throws if HeroRoot has no child playing a clip on layer 0.
-            Animator sa = HeroRoot.transform.GetChild(0).GetComponent<Animator>();
-            if (sa.GetCurrentAnimatorClipInfo(0)[0].clip.name != "idle_2")
+            Animator animator = HeroRoot.transform.GetChild(0).GetComponent<Animator>();
+            if (animator.GetCurrentAnimatorClipInfo(0)[0].clip.name != "idle_2")
             {
-                sa.Play("ShowIdle", 0, 0);
+                animator.Play("ShowIdle", 0, 0);
             }
         }
         // These are recorded as soon as the transitions start, not when they finish, so a call
@@ -388,12 +388,12 @@ public class RenderImage
                 _heroAndSwordModelTrans.Find("SwordRoot").GetComponent<Animator>().Play(_stateName, 0, 0);
 
                 // Picks sound 15 or 16 at random.
-                uint SoundPath = (uint)UnityEngine.Random.Range(15, 17);//获取剑动画声音
-                if (SoundPath == 17)
+                uint soundId = (uint)UnityEngine.Random.Range(15, 17);//获取剑动画声音
+                if (soundId == 17)
                 {
-                    SoundPath = 16;
+                    soundId = 16;
                 }
-                LuaMedia.PlaySound(SoundPath);
+                LuaMedia.PlaySound(soundId);
             }
 
             Transform bladeT1 = swordGo.transform.Find("Sword");
@@ -455,7 +455,7 @@ public class RenderImage
         if (_stateName == "change1")
         {
             // "change1" also animates the hero, so a hero must exist under HeroRoot.
-            _heroAndSwordModelTrans.Find("HeroRoot").transform.transform.GetChild(0).GetComponent<Animator>().Play("change", 0, 0);
+            _heroAndSwordModelTrans.Find("HeroRoot").transform.GetChild(0).GetComponent<Animator>().Play("change", 0, 0);
         }
 
         Animator SwordAnimator = _heroAndSwordModelTrans.Find("SwordRoot").GetComponent<Animator>();
@@ -634,12 +634,12 @@ public class RenderImage
         {
             // Same sword as before: restores the idle state. This throws if SwordShowModelRoot has
             // no child with a "Sword" child.
-            var sa = SwordShowModelRoot.transform.GetChild(0).Find("Sword").GetComponent<Animator>();//兼容切换menu页卡
-            if (sa != null)
+            var animator = SwordShowModelRoot.transform.GetChild(0).Find("Sword").GetComponent<Animator>();//兼容切换menu页卡
+            if (animator != null)
             {
-                if (sa.GetCurrentAnimatorClipInfo(0)[0].clip.name != "sword01_idle2")
+                if (animator.GetCurrentAnimatorClipInfo(0)[0].clip.name != "sword01_idle2")
                 {
-                    sa.Play("sword01_idle2", 0, 0);
+                    animator.Play("sword01_idle2", 0, 0);
                 }
             }
 

@@ -50,12 +50,12 @@ namespace ImmortalSword
             _effect.ClearCache();
         }
 
-        private void OnApplicationPause(bool focus)
+        private void OnApplicationPause(bool pauseStatus)
         {
             var lua = MonoSingleton<XLuaManager>.Instance.GetLuaEnv();
             // Unity passes true when the app is being paused and false when it resumes. The
             // null-conditional skips the calls while no Lua env exists.
-            if (focus)
+            if (pauseStatus)
             {
                lua?.DoString("ClientData:GetInstance():RecordGameLength()");
             }

@@ -274,9 +274,9 @@ namespace Native
 
         private void DownloadGameProgressSpeedChangeCallback(string msg)
         {
-            int progress;
-            int.TryParse(msg, out progress);
-            this.OnDownloadGameProgressSpeedChange(progress);
+            int speed;
+            int.TryParse(msg, out speed);
+            this.OnDownloadGameProgressSpeedChange(speed);
         }
 
         private void InstallApkCallback(string msg)
@@ -331,9 +331,9 @@ namespace Native
         {
             OnActionProgressValueChange(progress);
         }
-        public void OnDownloadGameProgressSpeedChange(int progress)
+        public void OnDownloadGameProgressSpeedChange(int speed)
         {
-            OnActionProgressSpeedChange(progress);
+            OnActionProgressSpeedChange(speed);
         }
         public void OnDownloadGameFinished(bool succeed)
         {

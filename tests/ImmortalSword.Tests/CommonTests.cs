@@ -17,11 +17,11 @@ namespace ImmortalSword.Tests
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             try
             {
-                Assert.Equal("999", LargeNumber.Dispose(999));
-                Assert.Equal("1.00K", LargeNumber.Dispose(1000));
-                Assert.Equal("1.50K", LargeNumber.Dispose(1500));
-                Assert.Equal("1.00M", LargeNumber.Dispose(1000000));
-                Assert.Equal("2.50M", LargeNumber.Dispose(2500000));
+                Assert.Equal("999", LargeNumber.Format(999));
+                Assert.Equal("1.00K", LargeNumber.Format(1000));
+                Assert.Equal("1.50K", LargeNumber.Format(1500));
+                Assert.Equal("1.00M", LargeNumber.Format(1000000));
+                Assert.Equal("2.50M", LargeNumber.Format(2500000));
             }
             finally
             {

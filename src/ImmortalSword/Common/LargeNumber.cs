@@ -6,7 +6,7 @@ namespace ImmortalSword.Common
         /// Under 1000 the number prints as is; larger values are shown in thousands (K) or millions
         /// (M) in fixed-point, e.g. 1500 gives 1.50K.
         /// </summary>
-        public static string Dispose(double num)
+        public static string Format(double num)
         {
             if (num < 1000)
             {

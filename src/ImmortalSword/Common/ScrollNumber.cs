@@ -14,7 +14,7 @@ namespace ImmortalSword.Common
 		private int startValue;
 		private int targetValue;
 
-		private TextMesh textMeshPro;
+		private TextMesh textMesh;
 		private float initCharacterSize;
 
         private ITweenPlayer tweenPlayer;
@@ -25,13 +25,13 @@ namespace ImmortalSword.Common
 
         private void SetText(int val)
         {
-            string text = LargeNumber.Dispose(val);
+            string text = LargeNumber.Format(val);
             // Texts of five or more characters shrink to 85% of the starting size, e.g. "1.50K".
             if (text.Length >= 5)
-                textMeshPro.characterSize = initCharacterSize * 0.85f;
+                textMesh.characterSize = initCharacterSize * 0.85f;
             else
-                textMeshPro.characterSize = initCharacterSize;
-            textMeshPro.text = text;
+                textMesh.characterSize = initCharacterSize;
+            textMesh.text = text;
         }
 
         private void UpdateTween(float x)
@@ -43,10 +43,10 @@ namespace ImmortalSword.Common
 
 		private void Awake()
 		{
-            textMeshPro = GetComponent<TextMesh>();
+            textMesh = GetComponent<TextMesh>();
             tweenPlayer = SimpleTween.Linear(UpdateTween, MaxDuration);
             // Captured after GetComponent; SetText depends on it, so it must not run before Awake.
-            initCharacterSize = textMeshPro.characterSize;
+            initCharacterSize = textMesh.characterSize;
         }
 
         public void TweenTo(int value)

@@ -131,9 +131,8 @@ namespace ImmortalSword.Media
         {
             var prefab = _config.kill;
             var layer = BattleSystem.EffectLayer;
-            var rot = Quaternion.identity;
             var z = UnityEngine.Random.Range(0f, 180f);
-            rot = Quaternion.Euler(0f, 0f, z);
+            var rot = Quaternion.Euler(0f, 0f, z);
             SelmeTix.Media.Effect.PlayOnParent(prefab, layer, pos, rot);
             // The effect is already spawned when Shake runs, so a missing CameraShake throws after
             // it appears.
@@ -258,13 +257,13 @@ namespace ImmortalSword.Media
                 return 0;
             }
 
-            var layer = _effectMap.Get(id);
-            if (layer == null)
+            var prefab = _effectMap.Get(id);
+            if (prefab == null)
             {
                 throw new Exception(string.Format("Rune effect not found: {0}", id));
             }
 
-            return SelmeTix.Media.Effect.PlayOnParent(layer, parent);
+            return SelmeTix.Media.Effect.PlayOnParent(prefab, parent);
         }
 
         public void Stop(uint id)

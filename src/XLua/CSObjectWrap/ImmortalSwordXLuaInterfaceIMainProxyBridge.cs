@@ -29,7 +29,7 @@ namespace XLua.CSObjectWrap
         
         
         
-        void ImmortalSword.XLua.Interface.IMainProxy.OnApplicationPause (bool focus) {
+        void ImmortalSword.XLua.Interface.IMainProxy.OnApplicationPause (bool pauseStatus) {
             IntPtr L = luaEnv.L;
             int errFuncIndex = LuaAPI.load_error_func(L, luaEnv.errorFuncRef);
             LuaAPI.lua_getref(L, luaReference);
@@ -46,7 +46,7 @@ LuaAPI.xlua_pushasciistring(L, "no such function OnApplicationPause");
             LuaAPI.lua_pushvalue(L, -2);
             LuaAPI.lua_remove(L, -3);
             
-            LuaAPI.lua_pushboolean(L, focus);
+            LuaAPI.lua_pushboolean(L, pauseStatus);
             
             
             if (LuaAPI.lua_pcall(L, 2, 0, errFuncIndex) != 0)

@@ -19,7 +19,7 @@ namespace ImmortalSword.Battle.Damage
         {
             // Only Treat gets "+". Every other type, Critical included, gets "-".
             var prefix = _type == NumberType.Treat ? "+" : "-";
-            text.text = prefix + LargeNumber.Dispose(value);
+            text.text = prefix + LargeNumber.Format(value);
         }
     }
 }

@@ -11,6 +11,6 @@ namespace ImmortalSword.XLua.Interface
         /// <summary>
         /// The pause flag from Unity is forwarded to Lua.
         /// </summary>
-        void OnApplicationPause(bool focus);
+        void OnApplicationPause(bool pauseStatus);
     }
 }
