@@ -111,7 +111,7 @@ namespace ImmortalSword.LuaApi
             {
                 Directory.CreateDirectory(path);
             }
-            var filePath = $"{path}/{"Share"}.png";
+            var filePath = $"{path}/Share.png";
             Debug.Log("Save Share Image Complete ------ FilePath = " + filePath);
             File.WriteAllBytes(filePath, pngData);
             
@@ -127,7 +127,7 @@ namespace ImmortalSword.LuaApi
 
         public static void SendLaunchEvent(int eventId)
         {
-            var param = $"?param={{\"MsgID\":{11},\"UserID\":0,\"TokenID\":0,\"EventID\":{eventId}}}";
+            var param = $"?param={{\"MsgID\":11,\"UserID\":0,\"TokenID\":0,\"EventID\":{eventId}}}";
             C_UnityWebRequest.Instance.Get(LuaMacro.ServerUrl + param);
         }
 

@@ -121,7 +121,7 @@ namespace ImmortalSword.Media
             _loadingMap = new HashSet<uint>();
             // Any layer other than Default indexes this array by its int value, so those layers
             // must have values 0 or 1.
-            _playTimeRecords = new[] { (float)0, 0 };
+            _playTimeRecords = new[] { 0f, 0f };
 
             _musicSource = gameObject.AddComponent<AudioSource>();
             _musicSource.playOnAwake = false;

@@ -619,7 +619,7 @@ namespace ImmortalSword.Media
             {
                 var result = base.Recycle(entity);
                 if (result)
-                    entity.SetParent(_root.transform);
+                    entity.SetParent(_root);
 
                 return result;
             }

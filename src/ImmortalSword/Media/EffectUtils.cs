@@ -51,10 +51,9 @@ namespace ImmortalSword.Media
         {
             if (Game.GraphicsConfig.DeadEffectEnable)
             {
-                var rot = Quaternion.identity;
                 var addAngle = UnityEngine.Random.Range(0f, 180f);
                 // A random turn about z of up to 180 degrees.
-                rot = Quaternion.Euler(0f, 0f, addAngle);
+                var rot = Quaternion.Euler(0f, 0f, addAngle);
                 Effect.PlayOnParent(1008, EffectLayer, pos, rot);
             }
             // The camera shakes on every death even when the death effect is switched off.

@@ -36,8 +36,7 @@ namespace ImmortalSword.Media
                     _player = SimpleTween.OneDimension(UpdatePosition, curve, 0, false);
                 _player = _player.Then(OnComplete);
 
-                var gameObject = new GameObject("Carrier");
-                _carrier = gameObject.transform;
+                _carrier = new GameObject("Carrier").transform;
                 _carrier.SetParent(parent, false);
             }
 

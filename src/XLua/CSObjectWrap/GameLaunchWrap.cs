@@ -22,10 +22,9 @@ namespace XLua.CSObjectWrap
             try
             {
                 ObjectTranslator translator = ObjectTranslatorPool.Instance.Find(L);
-                int num = LuaDLL.Lua.lua_gettop(L);
                 // The stack holds the class table plus arguments, so a top of 1 means the script
                 // passed no arguments.
-                if (num == 1)
+                if (LuaDLL.Lua.lua_gettop(L) == 1)
                 {
                     GameLaunch gameLaunch = new GameLaunch();
                     translator.Push(L, gameLaunch);
