@@ -1,5 +1,3 @@
-using System;
-
 namespace SelmeTix.Algorithm {
     /// <summary>
     /// Shadows System.Comparison&lt;T&gt; in this namespace. The ref parameters avoid copying

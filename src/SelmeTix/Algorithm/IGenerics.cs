@@ -1,5 +1,3 @@
-using System;
-
 namespace SelmeTix.Algorithm {
     /// <summary>
     /// Variance lets a delegate that takes base keys or returns derived values fit.

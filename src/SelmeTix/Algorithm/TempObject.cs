@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace SelmeTix.Algorithm
 {
@@ -41,7 +39,7 @@ namespace SelmeTix.Algorithm
             }
 
             // Reused objects are not reset, so callers must overwrite every field they read.
-            var obj = this._recycleQueue.Count > 0 ? this._recycleQueue.Dequeue() : Activator.CreateInstance<T>();
+            var obj = this._recycleQueue.Count > 0 ? this._recycleQueue.Dequeue() : new T();
             this._usingList.Add(obj);
             return obj;
         }

@@ -39,7 +39,7 @@ namespace SelmeTix.Algorithm
             return inst;
         }
 
-        public TS Get() => base.Get() as TS;
+        public TS Get() => base.Get();
 
         public void Recycle(TS inst) => base.Recycle(inst as T);
     }

@@ -119,7 +119,7 @@ namespace SelmeTix.Media
 
         #endregion
 
-        #region Efect API Impl
+        #region Effect API Impl
 
         public void PreheatInternal(GameObject prefab, int amount)
         {

@@ -1,4 +1,3 @@
-using SelmeTix.Tween.Component;
 using UnityEngine;
 using UnityEngine.Events;
 
