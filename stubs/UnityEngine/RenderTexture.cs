@@ -35,7 +35,7 @@ namespace UnityEngine
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
         {
             var rt = RenderTexture.active;
-            if (clearColor && rt != null) Array.Fill(rt.m_Pixels, (Color32)backgroundColor);
+            if (clearColor && rt != null) Array.Fill(rt.m_Pixels, backgroundColor);
         }
     }
 

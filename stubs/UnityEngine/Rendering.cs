@@ -187,7 +187,7 @@ namespace UnityEngine.U2D
             foreach (var sprite in m_Sprites)
             {
                 if (sprite.name != name) continue;
-                var copy = (Sprite)Instantiate(sprite);
+                var copy = Instantiate(sprite);
                 copy.name = name + "(Clone)";
                 return copy;
             }
