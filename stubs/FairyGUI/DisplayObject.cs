@@ -1,5 +1,5 @@
 // Stand-in for FairyGUI's display objects and textures (this machine has no Unity UI, and draws nothing).
-// Painting mode gives the object a RenderTexture of its size (plus the margin asked for) that nothing is
+// Painting mode gives the object a RenderTexture of its size that nothing is
 // drawn into; TransformRect moves a rect between the spaces of two objects by their positions.
 using System.Collections.Generic;
 using UnityEngine;
@@ -36,10 +36,6 @@ namespace FairyGUI
 
     public struct Margin
     {
-        public int left;
-        public int right;
-        public int top;
-        public int bottom;
     }
 
     public class DisplayObject
@@ -77,7 +73,7 @@ namespace FairyGUI
 
         /// <summary>
         /// Draws the object into a texture from now on, for each requestor (a bit) until it leaves; the first
-        /// one makes the texture, of the object's size widened by the margin.
+        /// one makes the texture, of the object's size.
         /// </summary>
         public void EnterPaintingMode(int requestorId, Margin? extend)
         {
@@ -85,9 +81,8 @@ namespace FairyGUI
             _paintingMode |= requestorId;
             if (!first) return;
 
-            var margin = extend ?? new Margin();
-            var width = Mathf.RoundToInt(size.x) + margin.left + margin.right;
-            var height = Mathf.RoundToInt(size.y) + margin.top + margin.bottom;
+            var width = Mathf.RoundToInt(size.x);
+            var height = Mathf.RoundToInt(size.y);
             paintingGraphics ??= new NGraphics();
             var old = paintingGraphics.texture?.nativeTexture;
             if (old == null || old.width != width || old.height != height)

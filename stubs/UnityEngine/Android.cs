@@ -12,8 +12,8 @@
 // "NativeApi" (GameObject.Find, then SendMessage with the string). As on a device, every answer reaches
 // the game on the main thread at the next EngineLoop.Frame (a later one for a download), never inside
 // the call. The answers:
-// - getChannel: AndroidStandIn.Channel ("1"); getAndroidVersion: AndroidStandIn.AndroidVersion (17); the
-//   static GetOpenInstallChannel: AndroidStandIn.OpenInstallChannel (0). SignText: null (no signature).
+// - getChannel: AndroidStandIn.Channel ("1"); getAndroidVersion: 17; the static GetOpenInstallChannel: 0.
+//   SignText: null (no signature).
 // - WeChatLogin, WeChatAuth, AlipayLogin, AlipayAuth: sign-in is not rebuilt, so the login is refused:
 //   OnFailed(2, "sign-in is not available on the stand-in device") on the proxy passed.
 // - DownloadGame(url, appName): no network; over the next four frames one
@@ -30,8 +30,8 @@
 // Only a test's own call makes the device answer otherwise: AndroidStandIn.UnitySendMessage and
 // AndroidStandIn.InvokeProxy queue an answer of the test's choosing, delivered the same way.
 //
-// The stand-in keeps its state (record, queued answers, the Channel/AndroidVersion/OpenInstallChannel a
-// test set) on an object "AndroidStandIn (device)" that it makes when first used (an ordinary scene
+// The stand-in keeps its state (record, queued answers, the Channel a test set) on an object
+// "AndroidStandIn (device)" that it makes when first used (an ordinary scene
 // object, kept across scene loads), pumping the answers in its Update; EngineLoop.Reset destroys it, and
 // with it that state, as a new run of the player starts afresh.
 using System;
@@ -162,20 +162,6 @@ namespace UnityEngine
             set => Live().m_Channel = value;
         }
 
-        /// <summary>What the activity's getAndroidVersion answers; 17 unless a test sets it.</summary>
-        public static int AndroidVersion
-        {
-            get => Live().m_AndroidVersion;
-            set => Live().m_AndroidVersion = value;
-        }
-
-        /// <summary>What the game class's static GetOpenInstallChannel answers; 0 unless a test sets it.</summary>
-        public static int OpenInstallChannel
-        {
-            get => Live().m_OpenInstallChannel;
-            set => Live().m_OpenInstallChannel = value;
-        }
-
         /// <summary>Java's UnityPlayer.UnitySendMessage: the message reaches the object at the next frame.</summary>
         public static void UnitySendMessage(string gameObjectName, string methodName, string message)
         {
@@ -275,7 +261,7 @@ namespace UnityEngine
             private readonly List<KeyValuePair<int, Action>> m_Pending = new List<KeyValuePair<int, Action>>();
             internal string m_Channel = "1";
             internal int m_AndroidVersion = 17;
-            internal int m_OpenInstallChannel;
+            internal int m_OpenInstallChannel = 0;
 
             /// <summary>Queues an answer for the frame that many frames after this one.</summary>
             internal void Queue(int frames, Action answer)

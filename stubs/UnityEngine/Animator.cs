@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Animator (this machine has no Unity, and animates nothing): it knows the
-// states of its controller's first layer, remembers the state played, the triggers set and the bools.
+// states of its controller's first layer, remembers the state played.
 using System.Collections.Generic;
 using System.Text;
 
@@ -30,9 +30,6 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController;
         internal int m_State;
-        internal float m_NormalizedTime;
-        internal readonly HashSet<int> m_Triggers = new HashSet<int>();
-        internal readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
 
         /// <summary>The CRC-32 of the name's UTF-8 bytes, as Unity hashes state and parameter names.</summary>
         public static int StringToHash(string name)
@@ -82,13 +79,16 @@ namespace UnityEngine
             }
 
             m_State = stateNameHash;
-            m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
         }
 
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
 
-        public void SetTrigger(int id) => m_Triggers.Add(id);
+        public void SetTrigger(int id)
+        {
+        }
 
-        public void SetBool(int id, bool value) => m_Bools[id] = value;
+        public void SetBool(int id, bool value)
+        {
+        }
     }
 }

@@ -38,7 +38,6 @@ namespace UnityEngine
         public AudioClip clip;
         public bool loop;
         public bool playOnAwake = true;
-        public bool mute;
 
         public float volume
         {

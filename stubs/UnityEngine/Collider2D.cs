@@ -114,15 +114,9 @@ namespace UnityEngine
 
         /// <summary>The surface normal at the contact, pointing from collider towards otherCollider.</summary>
         public Vector2 normal => m_Normal;
-
-        public float separation => m_Separation;
-
-        public Collider2D collider => m_Collider;
-
-        public Collider2D otherCollider => m_OtherCollider;
     }
 
-    /// <summary>A collision as one side sees it: collider is the other side, otherCollider this side.</summary>
+    /// <summary>A collision as one side sees it: collider is the other side.</summary>
     public class Collision2D
     {
         internal Collider2D m_Collider;
@@ -132,20 +126,6 @@ namespace UnityEngine
         internal ContactPoint2D[] m_Contacts;
 
         public Collider2D collider => m_Collider;
-
-        public Collider2D otherCollider => m_OtherCollider;
-
-        public Rigidbody2D rigidbody => m_Rigidbody;
-
-        public Rigidbody2D otherRigidbody => m_OtherRigidbody;
-
-        public Transform transform => m_Rigidbody != null ? m_Rigidbody.transform : m_Collider.transform;
-
-        public GameObject gameObject => m_Rigidbody != null ? m_Rigidbody.gameObject : m_Collider.gameObject;
-
-        public int contactCount => m_Contacts.Length;
-
-        public ContactPoint2D[] contacts => (ContactPoint2D[])m_Contacts.Clone();
 
         public ContactPoint2D GetContact(int index) => m_Contacts[index];
     }

@@ -38,8 +38,6 @@ namespace UnityEngine
 
         public static int touchCount => s_Touches.Count;
 
-        public static Touch[] touches => s_Touches.ToArray();
-
         public static Vector3 mousePosition => s_MousePosition;
 
         public static Touch GetTouch(int index)

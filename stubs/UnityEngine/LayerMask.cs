@@ -22,8 +22,6 @@ namespace UnityEngine
 
         public static int NameToLayer(string layerName) => Array.IndexOf(TagManager.Layers, layerName);
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? TagManager.Layers[layer] : string.Empty;
-
         public static int GetMask(params string[] layerNames)
         {
             var mask = 0;

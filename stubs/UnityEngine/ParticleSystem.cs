@@ -68,12 +68,6 @@ namespace UnityEngine
                 get => m_System.m_Duration;
                 set => m_System.m_Duration = value;
             }
-
-            public bool playOnAwake
-            {
-                get => m_System.m_PlayOnAwake;
-                set => m_System.m_PlayOnAwake = value;
-            }
         }
     }
 }

@@ -37,14 +37,6 @@ namespace UnityEngine
         internal Collider m_Collider;
 
         public Vector3 point => m_Point;
-
-        public Vector3 normal => m_Normal;
-
-        public float distance => m_Distance;
-
-        public Collider collider => m_Collider;
-
-        public Transform transform => m_Collider != null ? m_Collider.transform : null;
     }
 
     public class Collider : Component

@@ -18,33 +18,11 @@ namespace UnityEngine
         internal float m_Fraction;
         internal Collider2D m_Collider;
 
-        /// <summary>Where the cast shape's center stands when it touches the collider.</summary>
-        public Vector2 centroid => m_Centroid;
-
         public Vector2 point => m_Point;
 
         public Vector2 normal => m_Normal;
 
-        public float distance => m_Distance;
-
-        /// <summary>The distance as a fraction of the distance the cast was asked to cover.</summary>
-        public float fraction => m_Fraction;
-
         public Collider2D collider => m_Collider;
-
-        public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-
-        public Transform transform
-        {
-            get
-            {
-                var body = rigidbody;
-                if (body != null) return body.transform;
-                return m_Collider != null ? m_Collider.transform : null;
-            }
-        }
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.m_Collider != null;
     }
 
     public static class Physics2D
@@ -147,18 +125,6 @@ namespace UnityEngine
         {
             var found = Overlap(point, radius, layerMask);
             return found.Count > 0 ? found[0] : null;
-        }
-
-        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers)
-        {
-            var found = Overlap(point, radius, layerMask);
-            var count = Mathf.Min(found.Count, results.Length);
-            for (var i = 0; i < count; i++)
-            {
-                results[i] = found[i];
-            }
-
-            return count;
         }
 
         private static List<Collider2D> Overlap(Vector2 point, float radius, int layerMask)

@@ -86,7 +86,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material sharedMaterial;
-        public int sortingOrder;
 
         /// <summary>The renderer's own copy of its material, made on first use as Unity does.</summary>
         public Material material
@@ -114,16 +113,10 @@ namespace UnityEngine
         public Vector2 size = Vector2.one;
     }
 
-    /// <summary>A line through its positions (two until positionCount says otherwise).</summary>
+    /// <summary>A line through its positions (two).</summary>
     public sealed class LineRenderer : Renderer
     {
         private Vector3[] m_Positions = new Vector3[2];
-
-        public int positionCount
-        {
-            get => m_Positions.Length;
-            set => System.Array.Resize(ref m_Positions, Mathf.Max(0, value));
-        }
 
         public void SetPosition(int index, Vector3 position)
         {
@@ -153,7 +146,6 @@ namespace UnityEngine
     {
         public string text = string.Empty;
         public float characterSize = 1f;
-        public Color color = Color.white;
     }
 }
 

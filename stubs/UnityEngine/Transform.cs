@@ -35,12 +35,6 @@ namespace UnityEngine
             set => m_LocalScale = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => m_LocalRotation.eulerAngles;
-            set => m_LocalRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 position
         {
             get => m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition);
@@ -53,19 +47,7 @@ namespace UnityEngine
             set => localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
-
-        public Vector3 right
-        {
-            get => rotation * Vector3.right;
-            set => rotation = Quaternion.FromToRotation(Vector3.right, value);
-        }
 
         public Vector3 up
         {
@@ -90,8 +72,6 @@ namespace UnityEngine
             var local = m_Parent == null ? point : m_Parent.InverseTransformPoint(point);
             return Divide(Quaternion.Inverse(m_LocalRotation) * (local - m_LocalPosition), m_LocalScale);
         }
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 

@@ -27,10 +27,7 @@ namespace XLua
     {
         public LuaCallCSharpAttribute(GenFlag flag = GenFlag.No)
         {
-            Flag = flag;
         }
-
-        public GenFlag Flag { get; }
     }
 
     [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Delegate)]
@@ -43,10 +40,7 @@ namespace XLua
     {
         public GCOptimizeAttribute(OptimizeFlag flag = OptimizeFlag.Default)
         {
-            Flag = flag;
         }
-
-        public OptimizeFlag Flag { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
@@ -54,10 +48,7 @@ namespace XLua
     {
         public HotfixAttribute(HotfixFlag e = HotfixFlag.Stateless)
         {
-            Flag = e;
         }
-
-        public HotfixFlag Flag { get; }
     }
 
     [AttributeUsage(AttributeTargets.Method)]

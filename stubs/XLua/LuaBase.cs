@@ -17,8 +17,6 @@ namespace XLua
             luaEnv = luaenv;
         }
 
-        internal LuaEnv Env => luaEnv;
-
         public void Dispose()
         {
             if (disposed) return;
