@@ -27,8 +27,7 @@ namespace SelmeTix.Tween
                 _cache = cache;
                 _player = SimpleTween.OneDimension(UpdatePosition, curve, 0, false).Then(OnComplete);
 
-                var gameObject = new GameObject("Carrier");
-                _carrier = gameObject.transform;
+                _carrier = new GameObject("Carrier").transform;
                 _carrier.SetParent(parent, false);
             }
 
